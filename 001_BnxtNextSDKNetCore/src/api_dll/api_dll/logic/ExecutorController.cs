@@ -1,0 +1,156 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
+using si.renvilio.next.api_dll.helpers;
+using si.renvilio.next.executor.models;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace si.renvilio.next.api_dll.logic
+{
+    public class ExecutorController
+    {
+        /// <summary>
+        /// Used by requests that are not persistent (stateless requests).
+        /// </summary>
+        private const string TEMPORARY_REQUEST_TOKEN = "temporary_token";
+
+        private readonly Dictionary<string, ExecutorClient> _clients = new Dictionary<string, ExecutorClient>();
+
+        private Dictionary<string, ExecutorResponse> _lastResponses = new Dictionary<string, ExecutorResponse>();
+
+        private readonly IConfiguration _configuration;
+
+        private readonly ILogger<ExecutorController> _logger;
+
+        private readonly TimeSpan _maxAge;
+
+        private readonly Timer _terminator;
+
+        public ExecutorController(IConfiguration configuration, ILogger<ExecutorController> logger)
+        {
+            _configuration = configuration;
+            _logger = logger;
+            _maxAge = new TimeSpan(0, _configuration.GetValue<int>("Executor:Lifetime"), 0);
+            _terminator = new Timer(TimerTick, null, 0, _configuration.GetValue<int>("Executor:CleanupInterval") * 1000);
+        }
+
+        public ExecutorResponse Execute(ExecutorRequest request, string route = "...")
+        {
+            bool error = false;
+            var token = ExecutorIdentifier.FromDllInfo(request.Info);
+
+            ExecutorClient executor = null;
+
+            if (request.Method.Type == "INVITE" && HasClient(token))
+            {
+                _clients[token].Dispose();
+                _clients.Remove(token);
+            }
+
+            if (HasClient(token))
+            {
+                executor = _clients[token];
+                executor.LastAction = DateTime.Now;
+            }
+            else
+            {
+                if (request.Method.Type == "INVITE")
+                {
+                    executor = new ExecutorClient
+                    {
+                        LastAction = DateTime.Now,
+                        Logger = _logger
+                    };
+
+                    _clients.Add(token, executor);
+
+                    _logger.LogInformation($"[{route}]: Adding client {StringHelpers.NormalizeToken(token)}");
+                }
+                else
+                {
+                    error = true;
+                }
+            }
+
+            if (error)
+            {
+                return new ExecutorResponse
+                {
+                    Success = false,
+                    Message = "Please log in again. Your client has been terminated."
+                };
+            }
+            else
+            {
+                // Wait if the client is busy
+                while (executor.IsExecuting)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+
+                if (request.Method.Type == "COLLECTFAILED")
+                {
+                    if (_lastResponses.ContainsKey(token))
+                    {
+                        return _lastResponses[token];
+                    }
+                    else
+                    {
+                        return new ExecutorResponse
+                        {
+                            Success = true,
+                            Message = "no unretrieved records",
+                            Result = null
+                        };
+                    }
+                }
+
+                var result = executor.Execute(request);
+
+                if (request.Method.Type == "POS" && request.Method.Subtype == "CreateInvoice")
+                {
+                    _lastResponses[token] = result;
+                }
+
+                if(token == TEMPORARY_REQUEST_TOKEN || (!result.Success && result.Message == "Restart"))
+                { 
+                    RemoveClient(token);
+                }
+
+                return result;
+            }
+        }
+
+        public bool HasClient(string token)
+        {
+            return _clients.ContainsKey(token);
+        }
+
+        private void TimerTick(object state)
+        {
+            lock (_clients)
+            {
+                var terminate = new List<string>();
+
+                foreach (var client in _clients.Keys)
+                {
+                    if (DateTime.Now - _clients[client].LastAction > _maxAge)
+                    {
+                        terminate.Add(client);
+                    }
+                }
+
+                terminate.ForEach(RemoveClient);
+            }
+        }
+
+        private void RemoveClient(string token)
+        {
+            _logger.LogInformation($"[...]: Removing client {StringHelpers.NormalizeToken(token)}");
+            _clients[token].Dispose();
+            _clients[token] = null;
+            _clients.Remove(token);
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Threading;
+using System.Collections.Generic;
+using System.Linq;
+
+using si.renvilio.rtc;
+using si.renvilio.rtc.common;
+
+namespace jalsavia
+{
+    public class RTCPoolInterface
+    {
+        private BiroRTC _rtc;
+        private List<string> waitingGuids = new List<string>();
+        private Dictionary<string, string> results = new Dictionary<string, string>();
+        private Dictionary<string, bool> resultArrived = new Dictionary<string, bool>();
+
+        public RTCPoolInterface()
+        {
+            _rtc = new BiroRTC();
+            _rtc.MessageReceived += new EhComMessage(rtc_MessageReceived);
+            _rtc.PeerJoined += new EhComPeerNotification((guid) => { });
+            _rtc.PeerLeft += new EhComPeerNotification((guid) => { });
+            _rtc.PeerTimeout += new EhComPeerNotification((guid) => { });
+            _rtc.Start();
+        }
+
+        public string Version(string guid)
+        {
+            string res = "";
+            for (int i = 0; i < 40; i++)
+            {
+                res = SendVersion(guid);
+                if (res != "TIMEOUT" && res != "WAIT")
+                    return res;
+            }
+            return "FAILURE";
+        }
+
+        public string Invite(string guid)
+        {
+            string res = "";
+            for (int i = 0; i < 40; i++)
+            {
+                res = SendInvite(guid);
+                if (res != "TIMEOUT" && res != "WAIT")
+                    return "INVITE";
+            }
+            return "FAILURE";
+        }
+
+        public string ChangeUser(string guid, string username, string password)
+        {
+            string res = "";
+            for (int i = 0; i < 40; i++)
+            {
+                res = SendChangeUser(guid, username, password);
+                if (res != "TIMEOUT" && res != "WAIT")
+                {
+                    if (res == "OK" || res =="INVITE")
+                        return "OK";
+                    return res;
+                }    
+            }
+            return "FAILURE";
+        }
+
+        private string SendVersion(string guid)
+        {
+            BiroRTCMessage rtcmsg = new BiroRTCMessage();
+            rtcmsg.type = "DLL";
+            rtcmsg.command = $"REQ|{guid.ToString()}|{Guid.NewGuid().ToString().Substring(0, 10)}|";
+            rtcmsg.arguments = $"VERZIJA";
+            waitingGuids.Add(guid);
+            _rtc.Send(rtcmsg);
+            Thread.Sleep(3000);
+            if (resultArrived.ContainsKey(guid.ToString()) && resultArrived[guid.ToString()] == true)
+            {
+                object res = results[guid.ToString()];
+                resultArrived[guid.ToString()] = false;
+                return (string)res;
+            }
+            return "TIMEOUT";
+        }
+
+        private string SendInvite(string guid)
+        {
+            BiroRTCMessage rtcmsg = new BiroRTCMessage();
+            rtcmsg.type = "DLL";
+            rtcmsg.command = $"REQ|{guid.ToString()}|{Guid.NewGuid().ToString().Substring(0, 10)}|";
+            rtcmsg.arguments = $"INVITE";
+            waitingGuids.Add(guid);
+            _rtc.Send(rtcmsg);
+            Thread.Sleep(3000);
+            if (resultArrived.ContainsKey(guid.ToString()) && resultArrived[guid.ToString()] == true)
+            {
+                object res = results[guid.ToString()];
+                resultArrived[guid.ToString()] = false;
+                return (string)res;
+            }
+            return "TIMEOUT";
+        }
+
+        private string SendChangeUser(string guid, string username, string password)
+        {
+            BiroRTCMessage rtcmsg = new BiroRTCMessage();
+            rtcmsg.type = "DLL";
+            rtcmsg.command = $"REQ|{guid.ToString()}|{Guid.NewGuid().ToString().Substring(0, 10)}|";
+            rtcmsg.arguments = $"ChangeUser|{username}|{password}|";
+            waitingGuids.Add(guid);
+            _rtc.Send(rtcmsg);
+            Thread.Sleep(3000);
+            if (resultArrived.ContainsKey(guid.ToString()) && resultArrived[guid.ToString()] == true)
+            {
+                object res = results[guid.ToString()];
+                resultArrived[guid.ToString()] = false;
+                return (string)res;
+            }
+            return "TIMEOUT";
+        }
+
+        private void rtc_MessageReceived(BiroRTCMessage message)
+        {
+            if (message.type != "DLL")
+                return;
+            string[] cmdparts = message.command.Split('|');
+            if (cmdparts[0] != "RES")
+                return;
+            if (!waitingGuids.Any(x => x == cmdparts[1]))
+                return;
+            string guid = waitingGuids.Find(x => x == cmdparts[1]);
+            waitingGuids.Remove(guid);
+            results[guid] = message.arguments;
+            resultArrived[guid] = true;
+        }
+
+    }
+}

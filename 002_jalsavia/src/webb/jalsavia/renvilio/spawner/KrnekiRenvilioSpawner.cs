@@ -1,0 +1,32 @@
+using jalsavia.Controllers;
+using si.renvilio.next.common_proxy_standard.models;
+
+namespace jalsavia.renvilio.spawner
+{
+    public class KrnekiRenvilioSpawner : IRenvilioSpawner
+    {
+
+        private static RenvilioInstance currentInstance; 
+        public KrnekiRenvilioSpawner()
+        {
+
+        }
+
+        public string GetInstance(string executorIdentifier, DllInfo info)
+        {
+
+            if(currentInstance == null)
+            {
+                currentInstance = RenvilioInstance.InstanceWithKRNEKI();
+                RenvilioInstanceManager.InviteRenvilioInstance(currentInstance);
+            }
+            
+            return currentInstance.rtcGuid.ToString();
+        }
+
+        public string GetVersion()
+        {
+            return "NOT SUPPORTED ON KRNEKI";
+        }
+    }
+}
