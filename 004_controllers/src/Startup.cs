@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using common.authorization;
-using common.cliexecutor;
-using common.configuration;
 using common.exceptions;
 using Microsoft.AspNetCore;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
@@ -19,19 +16,12 @@ using Microsoft.IdentityModel.Tokens;
 using si.renvilio.next.common;
 using si.renvilio.next.common.biro;
 using si.renvilio.next;
-using si.renvilio.next.common.cli;
 using si.renvilio.next.common.exceptions;
-using si.renvilio.next.common.formats;
-using si.renvilio.next.common.json;
 using si.renvilio.next.common.logging;
 using si.renvilio.next.common.networking;
-using si.renvilio.next.common.sqlserver;
 using si.renvilio.next.common_mvc.errors;
 using si.renvilio.next.common_proxy_core.authorization;
-using si.renvilio.next.common_proxy_core.executors;
 using si.renvilio.next.common_proxy_core.extensions;
-using si.renvilio.next.common_proxy_core.sqlserver;
-using si.renvilio.next.common_proxy_standard.interfaces;
 using si.renvilio.next.common_proxy_standard.models;
 using si.renvilio.next.common.serialization;
 
@@ -119,7 +109,8 @@ namespace si.renvilio.next.proxy_local
                 NetworkingUtils.GetLocalIPAddress() + ":" +
                 Configuration["Address:Port"],
                 CommonGlobals.LOCAL_BROADCAST_PORT,
-                Configuration.GetValue<int>("Broadcast:Delay")
+                Configuration.GetValue<int>("Broadcast:Delay"), true,
+                new System.Net.IPEndPoint(System.Net.IPAddress.Parse(Configuration["Broadcast:Address"]), CommonGlobals.LOCAL_BROADCAST_PORT)
             );
 
             broadcaster.Start();

@@ -1,5 +1,4 @@
 using System.Security.Claims;
-using common.authorization;
 using common.exceptions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -40,7 +40,7 @@ namespace si.renvilio.next.api_dll.controllers {
                     case "The Sex field is required.":
                         message = "Neustrezna oznaka spola";
                         break;
-                    case "The DocumentType is required.":
+                    case "The DocumentType field is required.":
                         message = "Neustrezen tip dokumenta";
                         break;
                 }

@@ -7,6 +7,7 @@ namespace si.renvilio.next.api_dll.controllers
 
     [Produces("application/json", "text/plain")]
     [Route("api/dll/[controller]")]
+    [ApiController]
     public class TimeController : ControllerBase
     {
         private readonly ILogger<TimeController> _logger;

@@ -48,6 +48,7 @@ namespace jalsavia
                 .AddJsonFile("appsettings.Secrets.json", optional: false, reloadOnChange: true)
                 .AddEnvironmentVariables()
                 .Build();
+            PoolController.KRNEKI = configuration.GetValue<bool>("KRNEKI");
             #endregion
 
             #region Logger setup

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 using si.renvilio.next.executor;
 using si.renvilio.next.executor.models;
 
-using bnxt_executor.exceptions;
+using common.exceptions;
 
 namespace si.renvilio.next.api_dll.logic
 {

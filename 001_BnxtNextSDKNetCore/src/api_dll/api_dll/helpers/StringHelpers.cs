@@ -7,7 +7,7 @@ namespace si.renvilio.next.api_dll.helpers
             return $"{value.ToUpper()[0]}{value.Substring(1)}";
         }
 
-        public static string NormalizeToken(string token, int length = 20)
+        public static string NormalizeToken(this string token, int length = 20)
         {
             if (token.Length > length)
             {

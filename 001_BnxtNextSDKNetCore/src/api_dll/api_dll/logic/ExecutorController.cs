@@ -108,7 +108,7 @@ namespace si.renvilio.next.api_dll.logic
 
                 var result = executor.Execute(request);
 
-                if (request.Method.Type == "POS" && request.Method.Subtype == "CreateInvoice")
+                if (request.Method.Type == "POS" && request.Method.Subtype == "CreateInvoiceLocal")
                 {
                     _lastResponses[token] = result;
                 }

@@ -3,7 +3,7 @@ namespace api_dll.controllers
     using System;
     using System.Collections.Generic;
     using System.Text;
-    using bnxt_executor.exceptions;
+    using common.exceptions;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.Logging;
