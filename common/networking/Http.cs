@@ -32,9 +32,9 @@ namespace si.renvilio.next.common.networking
                 request.Content = new StringContent(body ?? string.Empty, Encoding.UTF8, contentType);
             }
 
-            using (HttpResponseMessage response = await _client.SendAsync(request))
+            using (HttpResponseMessage response = await _client.SendAsync(request).ConfigureAwait(false))
             {
-                string content = await response.Content.ReadAsStringAsync();
+                string content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
                     throw new MessageCodeException((int)response.StatusCode, content);

@@ -71,7 +71,7 @@ namespace si.renvilio.rtc
                     continue;
                 }
 
-                if (datagram.from == _guid)
+                if (datagram?.from == null || datagram.from == _guid)
                 {
                     continue;
                 }

@@ -1,0 +1,88 @@
+using System.Net;
+using Newtonsoft.Json.Linq;
+using si.renvilio.next.common.networking;
+using Xunit;
+using static tests.Services;
+
+namespace tests
+{
+    /// <summary>
+    /// proxy_local's jobs (P1, P3-P8) on the started proxy_local, api_dll, jalsavia and Renvilio stand-in.
+    /// </summary>
+    [Collection("services")]
+    public class ProxyTests
+    {
+        private readonly Services _services;
+
+        public ProxyTests(Services services)
+        {
+            _services = services;
+        }
+
+        private const string LOGIN = "{\"UserName\":\"ana\",\"Password\":\"geslo123\",\"DeviceIdentifier\":\"tablet-7\"}";
+        private const string PAYMENT_METHODS = "{\"Method\":{\"Type\":\"POS\",\"Subtype\":\"PaymentMethods\"},\"Parameters\":{\"Type\":\"x\"}}";
+
+        private static string Login()
+        {
+            var (status, body) = Send("POST", Proxy + "/api/login", LOGIN);
+            Assert.True(status == HttpStatusCode.OK, body);
+            var token = JObject.Parse(body);
+            Assert.Equal(("Bearer", 3600), ((string)token["token_type"], (int)token["expiresIn"]));
+            return (string)token["access_token"];
+        }
+
+        [Fact]
+        public void P1_Test_answers_the_title()
+        {
+            Assert.Equal("{\"title\":\"ProxyLocal\"}", Send("GET", Proxy + "/api/test").Body);
+        }
+
+        [Fact]
+        public void P3_P7_A_login_opens_the_session_that_the_token_reaches_through_the_proxy()
+        {
+            string token = Login();
+            var (status, body) = Send("POST", Proxy + "/api/dll/pos", PAYMENT_METHODS, ("Authorization", "Bearer " + token));
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(body, Send("POST", ApiDll + "/api/dll/pos", PAYMENT_METHODS, ("info", Info("ana", "tablet-7"))).Body);
+            Assert.Equal("Šifranti", (string)JObject.Parse(Send("POST", Proxy + "/api/dll/navigation",
+                "{\"Method\":{\"Type\":\"Navigation\",\"Subtype\":\"Hierarchy\"},\"Client\":\"Web\"}",
+                ("Authorization", "Bearer " + token)).Body)["navigation"]["children"][0]["label"]);
+        }
+
+        [Fact]
+        public void P3_A_login_with_an_invalid_model_answers_the_model_error()
+        {
+            Assert.Equal((HttpStatusCode.BadRequest, "\"The User name field is required.\""),
+                Send("POST", Proxy + "/api/login", "{\"UserName\":\"\",\"Password\":\"x\",\"DeviceIdentifier\":\"t\"}"));
+        }
+
+        [Fact]
+        public void P4_P7_Refresh_gives_a_token_that_works_and_calls_without_a_valid_token_get_401()
+        {
+            var (status, body) = Send("GET", Proxy + "/api/refresh", null, ("Authorization", "Bearer " + Login()));
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(HttpStatusCode.OK, Send("GET", Proxy + "/api/dll/session/isactive", null, ("Authorization", "Bearer " + body.Trim('"'))).Status);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("GET", Proxy + "/api/refresh").Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", Proxy + "/api/dll/pos", PAYMENT_METHODS).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send("POST", Proxy + "/api/dll/pos", PAYMENT_METHODS, ("Authorization", "Bearer abc.def.ghi")).Status);
+        }
+
+        [Fact]
+        public void P5_P6_SqlServer_comes_from_the_registry_and_the_version_from_runner_local()
+        {
+            Assert.Equal(@"localhost\RENVILIO", Send("GET", Proxy + "/api/sqlserver").Body);
+            Assert.Equal(System.IO.File.ReadAllText(System.IO.Path.Combine(Repo, "003_Properties", "resources", "version.txt")),
+                Send("GET", Proxy + "/api/version").Body);
+        }
+
+        [Fact]
+        public void P8_The_proxy_announces_its_address_on_the_broadcast_port_and_that_port_on_loopback_and_sets_the_mode()
+        {
+            Assert.Contains("Renvilio mode has been set to DLL", _services.JalsaViaProcess.Output);
+            string port = new BroadcastReceiver(50521).Receive(5);
+            Assert.Matches(@"^\d+$", port);
+            Assert.EndsWith(":50500", new BroadcastReceiver(int.Parse(port)).Receive(5));
+        }
+    }
+}
