@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using si.renvilio.next.common.networking;
 using Xunit;
@@ -83,6 +84,19 @@ namespace tests
             string port = new BroadcastReceiver(50521).Receive(5);
             Assert.Matches(@"^\d+$", port);
             Assert.EndsWith(":50500", new BroadcastReceiver(int.Parse(port)).Receive(5));
+        }
+
+        [Fact]
+        public void P8_A_second_proxy_finds_the_broadcast_port_taken_and_picks_a_free_one()
+        {
+            using (var second = Start("dotnet", "proxy_local.dll", "proxy_local", ("Address__Port", "50513")))
+            {
+                WaitFor("http://localhost:50513");
+                var port = Regex.Match(second.Output, @"BROADCAST PORT SET TO (\d+)");
+                Assert.True(port.Success, second.Output);
+                Assert.InRange(int.Parse(port.Groups[1].Value), 19355, 19454);
+                Assert.NotEqual("19355", port.Groups[1].Value);
+            }
         }
     }
 }

@@ -1,6 +1,6 @@
 // STAND-IN for Renvilio.exe, the Windows accounting program that Renvilio Next talks to. It is not Renvilio:
 // it joins the BiroRTC bus under the guid in its arguments and answers the "DLL" messages addressed to it
-// from plain files in its data folder (stubs/renvilio/data, or the folder that RENVILIO_DATA names):
+// from plain files in its data folder (stubs/renvilio/data):
 // INVITE, VERZIJA (version.txt), ChangeUser (users.txt, lines "user|password") and executor requests, whose
 // Result is the text of the file <Type>_<Subtype>_<Content type>.txt, <Type>_<Subtype>.txt or <Type>.txt.
 using System;
@@ -27,8 +27,7 @@ namespace renvilio_stub
         {
             // ###user###password###year###sqlserver###mode###taxnumber###guid### or ###############mode######guid###
             _guid = string.Join(" ", args).Split(new[] { "###" }, StringSplitOptions.RemoveEmptyEntries).Last();
-            _data = Environment.GetEnvironmentVariable("RENVILIO_DATA")
-                    ?? Path.Combine(Build.SolutionPath, "..", "stubs", "renvilio", "data");
+            _data = Path.Combine(Build.SolutionPath, "..", "stubs", "renvilio", "data");
             _rtc.MessageReceived += MessageReceived;
             _rtc.Start();
             Console.WriteLine($"Renvilio stand-in {_guid} is on the BiroRTC bus, data in {Path.GetFullPath(_data)}");
