@@ -35,7 +35,7 @@ namespace tests
         [Fact]
         public void R1_R3_With_all_options_it_logs_the_arguments_without_the_password_and_checks_the_services()
         {
-            var (log, running) = Run(@"--SqlServer localhost\RENVILIO --SqlPassword Skrivno1 --Fiscalization 1 --FilePath /tmp/renvilio", "rtcoff=0");
+            var (log, running) = Run(@"--SqlServer localhost\RENVILIO --SqlPassword Skrivno1 --Fiscalization 1 --FilePath /tmp/renvilio", "rtcoff=0", 15);
             Assert.Contains(@"""ProxyLocal"":""/SqlServer=localhost\\RENVILIO /SqlPassword=*** /Fiscalization=1 /FilePath=/tmp/renvilio""", log);
             Assert.DoesNotContain("Skrivno1", log);
             Assert.Contains("[Tests] jalsavia: {\"name\":\"JalsaVia\"}", log);
