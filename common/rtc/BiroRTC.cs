@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,6 +11,7 @@ namespace si.renvilio.rtc
     /// <summary>
     /// The message bus between the processes of this machine. Every peer binds one UDP port with address
     /// reuse and sends each message as one JSON datagram to 127.255.255.255, so that every peer receives it.
+    /// The peer events are declared for the subscribers; this bus keeps no list of peers and raises none.
     /// </summary>
     public class BiroRTC
     {
@@ -19,7 +19,6 @@ namespace si.renvilio.rtc
         private static readonly IPEndPoint BUS = new IPEndPoint(IPAddress.Parse("127.255.255.255"), PORT);
 
         private readonly string _guid = Guid.NewGuid().ToString();
-        private readonly HashSet<string> _peers = new HashSet<string>();
         private UdpClient _client;
 
         public event EhComMessage MessageReceived;
@@ -37,19 +36,13 @@ namespace si.renvilio.rtc
 
         public void Send(BiroRTCMessage message)
         {
-            Send(new Datagram { from = _guid, message = message });
+            byte[] bytes = Encoding.UTF8.GetBytes(Serializer.ToJson(new Datagram { from = _guid, message = message }));
+            _client.Send(bytes, bytes.Length, BUS);
         }
 
         public void Stop()
         {
-            Send(new Datagram { from = _guid, left = true });
             _client.Close();
-        }
-
-        private void Send(Datagram datagram)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(Serializer.ToJson(datagram));
-            _client.Send(bytes, bytes.Length, BUS);
         }
 
         private void Receive()
@@ -71,21 +64,9 @@ namespace si.renvilio.rtc
                     continue;
                 }
 
-                if (datagram?.from == null || datagram.from == _guid)
+                if (datagram?.message == null || datagram.from == _guid)
                 {
                     continue;
-                }
-
-                if (datagram.left)
-                {
-                    _peers.Remove(datagram.from);
-                    PeerLeft?.Invoke(datagram.from);
-                    continue;
-                }
-
-                if (_peers.Add(datagram.from))
-                {
-                    PeerJoined?.Invoke(datagram.from);
                 }
 
                 MessageReceived?.Invoke(datagram.message);
@@ -95,7 +76,6 @@ namespace si.renvilio.rtc
         private class Datagram
         {
             public string from;
-            public bool left;
             public BiroRTCMessage message;
         }
     }
