@@ -7,9 +7,10 @@ using static tests.Services;
 namespace tests
 {
     /// <summary>
-    /// runner_local's jobs (R1-R3) under Mono and Xvfb, with the services started; its log tells what it did.
+    /// runner_local's jobs (R1-R3) under Mono and Xvfb, without the services of the collection "services": it starts
+    /// them itself; its log tells what it did.
     /// </summary>
-    [Collection("services")]
+    [Collection("runner")]
     public class RunnerTests
     {
         private static readonly string _log = Path.Combine(Bin, "runner_local", "log.txt");
@@ -20,6 +21,7 @@ namespace tests
             long logged = File.Exists(_log) ? new FileInfo(_log).Length : 0;
             string registryFile = Path.GetTempFileName();
             File.WriteAllText(registryFile, registry);
+            Array.ForEach(new[] { "jalsavia", "api_dll", "proxy_local" }, FirstStart);
             using (var runner = Start("xvfb-run", "-a mono runner_local.exe " + arguments, "runner_local", ("RENVILIO_REGISTRY", registryFile)))
             {
                 Thread.Sleep(seconds * 1000);
@@ -33,7 +35,7 @@ namespace tests
         }
 
         [Fact]
-        public void R1_R3_With_all_options_it_logs_the_arguments_without_the_password_and_checks_the_services()
+        public void R1_R3_With_all_options_it_logs_the_arguments_without_the_password_and_starts_and_checks_the_services()
         {
             var (log, running) = Run(@"--SqlServer localhost\RENVILIO --SqlPassword Skrivno1 --Fiscalization 1 --FilePath /tmp/renvilio", "rtcoff=0", 15);
             Assert.Contains(@"""ProxyLocal"":""/SqlServer=localhost\\RENVILIO /SqlPassword=*** /Fiscalization=1 /FilePath=/tmp/renvilio""", log);

@@ -11,6 +11,8 @@ using si.renvilio.next.common.serialization;
 using si.renvilio.next.common_proxy_standard.models;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace tests
 {
     /// <summary>
@@ -80,12 +82,7 @@ namespace tests
         public static Running Start(string fileName, string arguments, string folder, params (string Name, string Value)[] environment)
         {
             string path = Path.Combine(Bin, folder);
-            string secrets = Path.Combine(path, "appsettings.Secrets.json");
-            string example = Path.Combine(path, "appsettings.Secrets.Example.json");
-            if (!File.Exists(secrets) && File.Exists(example))
-            {
-                File.Copy(example, secrets);
-            }
+            FirstStart(folder);
 
             var info = new ProcessStartInfo(fileName, arguments)
             {
@@ -103,6 +100,19 @@ namespace tests
             }
 
             return new Running(info);
+        }
+
+        /// <summary>
+        /// The README's first-start step: the program's Secrets example copied beside it.
+        /// </summary>
+        public static void FirstStart(string folder)
+        {
+            string secrets = Path.Combine(Bin, folder, "appsettings.Secrets.json");
+            string example = Path.Combine(Bin, folder, "appsettings.Secrets.Example.json");
+            if (!File.Exists(secrets) && File.Exists(example))
+            {
+                File.Copy(example, secrets);
+            }
         }
 
         public static void WaitFor(string url)
@@ -170,6 +180,9 @@ namespace tests
         }
     }
 
+    /// <summary>
+    /// runner_local starts the services on the same ports, so no two collections run at once.
+    /// </summary>
     [CollectionDefinition("services")]
     public class ServicesCollection : ICollectionFixture<Services>
     {
