@@ -8,7 +8,7 @@ using static tests.Services;
 namespace tests
 {
     /// <summary>
-    /// proxy_local's jobs (P1, P3-P8) on the started proxy_local, api_dll, jalsavia and Renvilio stand-in.
+    /// proxy_local's jobs (P1-P8) on the started proxy_local, api_dll, jalsavia and Renvilio stand-in.
     /// </summary>
     [Collection("services")]
     public class ProxyTests
@@ -36,6 +36,17 @@ namespace tests
         public void P1_Test_answers_the_title()
         {
             Assert.Equal("{\"title\":\"ProxyLocal\"}", Send("GET", Proxy + "/api/test").Body);
+        }
+
+        [Fact]
+        public void P2_Test_answers_the_connection_string_for_one_request_and_keeps_no_session()
+        {
+            var (status, body) = Send("POST", Proxy + "/api/test", "{\"UserName\":\"marko\",\"Password\":\"skrivnost\"}");
+            Assert.Equal((HttpStatusCode.OK, @"Data Source=localhost\RENVILIO;Initial Catalog=Renvilio2026;User ID=renvilio;Password=renvilio;"),
+                (status, (string)JToken.Parse(body)));
+            Assert.Equal("false", Send("GET", ApiDll + "/api/dll/session/isactive", null, ("info", "{\"UserName\":\"marko\"}")).Body);
+            Assert.Equal((HttpStatusCode.BadRequest, "{\"UserName\":[\"The User name field is required.\"]}"),
+                Send("POST", Proxy + "/api/test", "{\"Password\":\"skrivnost\"}"));
         }
 
         [Fact]

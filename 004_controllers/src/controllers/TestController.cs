@@ -44,7 +44,8 @@ namespace si.renvilio.next.proxy_local.controllers
              {
                  Token = "temporary_token",
                  Global = false,
-                 UserName = model.UserName
+                 UserName = model.UserName,
+                 Password = model.Password
              };
              ((Info)info).SqlServer = _configuration["SqlServer"];
              info.FilePath = _configuration["FilePath"];
@@ -55,7 +56,7 @@ namespace si.renvilio.next.proxy_local.controllers
                     Serializer.ToJson(info)
                  }
              };
-             string body = Serializer.ToJson(new {data = new {operation = "Connection"}});
+             string body = Serializer.ToJson(new {Method = new {Type = "Connection"}});
              try
              {
                  var json = await Http.Request(url, routePath, "Post", requestHeaders, body);

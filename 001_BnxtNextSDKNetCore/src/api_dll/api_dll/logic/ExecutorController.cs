@@ -55,7 +55,7 @@ namespace si.renvilio.next.api_dll.logic
             }
             else
             {
-                if (request.Method.Type == "INVITE")
+                if (request.Method.Type == "INVITE" || request.Info.Token == TEMPORARY_REQUEST_TOKEN)
                 {
                     executor = new ExecutorClient
                     {
@@ -113,7 +113,7 @@ namespace si.renvilio.next.api_dll.logic
                     _lastResponses[token] = result;
                 }
 
-                if(token == TEMPORARY_REQUEST_TOKEN || (!result.Success && result.Message == "Restart"))
+                if(request.Info.Token == TEMPORARY_REQUEST_TOKEN || (!result.Success && result.Message == "Restart"))
                 { 
                     RemoveClient(token);
                 }
