@@ -11,6 +11,7 @@ using si.renvilio.next.common.serialization;
 using si.renvilio.next.common_proxy_standard.models;
 using Xunit;
 
+// runner_local starts the services on the same ports, so no two collections run at once.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace tests
@@ -180,9 +181,6 @@ namespace tests
         }
     }
 
-    /// <summary>
-    /// runner_local starts the services on the same ports, so no two collections run at once.
-    /// </summary>
     [CollectionDefinition("services")]
     public class ServicesCollection : ICollectionFixture<Services>
     {
