@@ -148,6 +148,11 @@ namespace tests
         [Fact]
         public void A12_POS_makes_the_receipt_the_order_and_collects_the_last_invoice_again()
         {
+            string fresh = Info("ana", "collect-tests");
+            Invite(fresh);
+            var (status, body) = Dll("pos", "{\"Method\":{\"Type\":\"COLLECTFAILED\"},\"Parameters\":{\"Type\":\"x\"}}", fresh);
+            Assert.Equal((HttpStatusCode.OK, JTokenType.Null), (status, JObject.Parse(body)["invoice"].Type)); // nothing to collect yet
+
             Invite();
             var invoice = Pos("CreateInvoiceLocal");
             Assert.Equal("2026-00043", (string)invoice["invoice"]["invoiceNo"]);

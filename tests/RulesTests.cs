@@ -124,7 +124,7 @@ namespace tests
         [Fact]
         public void InvoiceParser_and_Invoice_format_a_32_column_receipt_with_discounts_taxes_and_QR_code()
         {
-            CultureInfo.CurrentCulture = new CultureInfo("sl-SI");
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture; // Renvilio writes "2,10" whatever the culture
             var values = si.renvilio.next.common.serialization.Serializer.FromJson<Dictionary<string, string>>(DataFile("POS_RecreateInvoiceLocal.txt"));
             var invoice = POSConverter.InvoiceFromBiroLang(values);
             var rows = invoice.Data.Select(r => r.Text).ToList();
@@ -152,7 +152,13 @@ namespace tests
             Assert.Contains("Skupaj:                    87,85", rows);
             Assert.Contains("Popust 10%                  4,25", rows);
             Assert.Contains("Blagajno zaključil: Ana Novak", rows);
-            Assert.Throws<KeyNotFoundException>(() => POSConverter.InvoiceFromObracun(new[] { "NAČINI PLAČILA", "Gotovina\t60,00" }));
+
+            string withVouchers = DataFile("POS_ZObracun.txt")
+                .Replace("NAČINI PLAČILA", "Bon\nŠifra\tArtikel\tKol\tVrednost\n090\tDarilni bon\t1\t20,00\nDDV %\tDavek\tVrednost\n0%\t0,00\t20,00\nSkupaj:\t20,00\nNAČINI PLAČILA")
+                .Replace("Kartica\t27,85", "Kartica\t7,85\nBon\t20,00");
+            rows = POSConverter.InvoiceFromObracun(withVouchers.Split("\n")).Data.Select(r => r.Text).ToList();
+            Assert.Contains("090                  Darilni bon", rows); // the section "Bon", whose name also starts a payment line
+            Assert.Contains("Bon                        20,00", rows);
         }
 
         [Fact]

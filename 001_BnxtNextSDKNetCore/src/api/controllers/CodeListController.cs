@@ -36,7 +36,7 @@ namespace si.renvilio.next.api_dll.controllers {
             if (!ModelState.IsValid) {
                 string message = ModelStateExtensions.FindFirstModelStateError(this);
                 if (!String.IsNullOrEmpty(message)) {
-                    message = message + $" ({request.Method.Type} | {request.Method.Subtype} | {request.Method.Key}).";
+                    message = message + $" ({request?.Method?.Type} | {request?.Method?.Subtype} | {request?.Method?.Key}).";
                     _logger.LogWarning($"[{endpoint}]: {message}");
                     return BadRequest(message);
                 }

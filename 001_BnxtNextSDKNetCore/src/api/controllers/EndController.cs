@@ -31,6 +31,12 @@ namespace si.renvilio.next.api_dll.controllers {
         public IActionResult End([FromHeader] string info, [FromBody] EndRequest request) {
             string endpoint = Request.Path.Value;
 
+            if (!ModelState.IsValid) {
+                string message = ModelStateExtensions.FindFirstModelStateError(this);
+                _logger.LogWarning($"[{endpoint}]: {message}");
+                return BadRequest(message);
+            }
+
             // CONVERT IN TO OUT
             ExecutorRequest iExecutorRequest = new ExecutorRequest {
                 Info = HttpConverter.DecodeAndDeserialize<common_proxy_standard.models.DllInfo>(info, Encoding.UTF8),

@@ -45,7 +45,7 @@ namespace si.renvilio.next.api_dll.controllers {
                         break;
                 }
                 if (!String.IsNullOrEmpty(message)) {
-                    message = message + $" ({request.Method.Type}).";
+                    message = message + $" ({request?.Method?.Type}).";
                     _logger.LogWarning($"[{endpoint}]: {message}");
                     return BadRequest(message);
                 }

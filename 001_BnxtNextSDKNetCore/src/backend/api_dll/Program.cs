@@ -68,7 +68,7 @@ namespace si.renvilio.next.api_dll
                 .Build();
 
             Log.Logger = new LoggerConfiguration()
-                .MinimumLevel.Override("Default", GetLogLevel(configuration["Logging:LogLevel:Default"]))
+                .MinimumLevel.Is(GetLogLevel(configuration["Logging:LogLevel:Default"]))
                 .MinimumLevel.Override("System", GetLogLevel(configuration["Logging:LogLevel:System"]))
                 .MinimumLevel.Override("Microsoft", GetLogLevel(configuration["Logging:LogLevel:Microsoft"]))
                 .Enrich.FromLogContext()

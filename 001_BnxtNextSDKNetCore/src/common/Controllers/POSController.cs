@@ -68,7 +68,7 @@ namespace si.renvilio.next.api_dll.controllers
 
             if (request.Method.Type == "COLLECTFAILED")
             {
-                if (res.Message == "no unretrieved records") { return null;}
+                if (res.Message == "no unretrieved records") { return Ok(response);}
 
                 response.Invoice = conversion.POSConverter.InvoiceFromBiroLang(Serializer.FromJson<Dictionary<string, string>>(res.Result));
                 // RETURN OK

@@ -41,6 +41,7 @@ namespace si.renvilio.next.api_dll.logic
       }
       catch (RenvilioLoginException ex)
       {
+        IsExecuting = false;
         throw ex;
       }
       catch (Exception ex)

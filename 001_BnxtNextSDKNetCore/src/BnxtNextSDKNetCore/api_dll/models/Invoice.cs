@@ -151,7 +151,7 @@ namespace si.renvilio.next.api_dll.models
                 {
                     length += amount.Length;
                     int length2 = discount.Length + 1 + rebate.Length;
-                    int leftPadding = ROW_LENGTH - length - length2;
+                    int leftPadding = Math.Max(0, ROW_LENGTH - length - length2);
                     int middlePadding1 = (int)Math.Floor((double)leftPadding / 2);
                     int middlePadding2 = (int)Math.Ceiling((double)leftPadding / 2);
                     list.Add(string.Format("{0}{1}{2} {3}{4}{5}", price, Repeat(' ', middlePadding2), discount, rebate, Repeat(' ', middlePadding1), amount));

@@ -27,7 +27,7 @@ namespace si.renvilio.next.api_dll.models
       }
       set
       {
-        if (_statuses.ContainsKey(value)) _status = _statuses[value];
+        if (value != null && _statuses.ContainsKey(value)) _status = _statuses[value];
         else if (!string.IsNullOrEmpty(value)) throw new System.Collections.Generic.KeyNotFoundException(string.Format("Neustrezna oznaka statusa: {0}", value));
       }
     }

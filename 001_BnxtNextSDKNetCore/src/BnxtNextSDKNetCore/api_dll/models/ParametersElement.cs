@@ -68,7 +68,7 @@ namespace si.renvilio.next.api_dll.models
             // ---- POMEN SLUŽB ----
             // 30: HourPickerTab
             // 31: PoljeQRInputTab
-            if (_types.ContainsKey(value)) Type = _types[value];
+            if (value != null && _types.ContainsKey(value)) Type = _types[value];
             else if (!string.IsNullOrEmpty(value)) throw new KeyNotFoundException(string.Format("Neustrezen tip elementa: {0}", value));
         }
 

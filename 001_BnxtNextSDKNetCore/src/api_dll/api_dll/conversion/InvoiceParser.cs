@@ -91,7 +91,7 @@ namespace si.renvilio.next.api_dll.conversion
                 invoice.PaymentMethods.Add(new PaymentMethod
                 {
                     Type = data["txtNacinPlacila"],
-                    Amount = decimal.Parse(data["txtZnesekPlacila"])
+                    Amount = ExtractDecimal(data["txtZnesekPlacila"])
                 });
             }
         }

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using si.renvilio.next.api_dll.helpers;
 using si.renvilio.next.executor.models;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -17,7 +18,7 @@ namespace si.renvilio.next.api_dll.logic
 
         private readonly Dictionary<string, ExecutorClient> _clients = new Dictionary<string, ExecutorClient>();
 
-        private Dictionary<string, ExecutorResponse> _lastResponses = new Dictionary<string, ExecutorResponse>();
+        private ConcurrentDictionary<string, ExecutorResponse> _lastResponses = new ConcurrentDictionary<string, ExecutorResponse>();
 
         private readonly IConfiguration _configuration;
 
@@ -42,34 +43,37 @@ namespace si.renvilio.next.api_dll.logic
 
             ExecutorClient executor = null;
 
-            if (request.Method.Type == "INVITE" && HasClient(token))
+            lock (_clients)
             {
-                _clients[token].Dispose();
-                _clients.Remove(token);
-            }
-
-            if (HasClient(token))
-            {
-                executor = _clients[token];
-                executor.LastAction = DateTime.Now;
-            }
-            else
-            {
-                if (request.Method.Type == "INVITE" || request.Info.Token == TEMPORARY_REQUEST_TOKEN)
+                if (request.Method.Type == "INVITE" && HasClient(token))
                 {
-                    executor = new ExecutorClient
-                    {
-                        LastAction = DateTime.Now,
-                        Logger = _logger
-                    };
+                    _clients[token].Dispose();
+                    _clients.Remove(token);
+                }
 
-                    _clients.Add(token, executor);
-
-                    _logger.LogInformation($"[{route}]: Adding client {StringHelpers.NormalizeToken(token)}");
+                if (HasClient(token))
+                {
+                    executor = _clients[token];
+                    executor.LastAction = DateTime.Now;
                 }
                 else
                 {
-                    error = true;
+                    if (request.Method.Type == "INVITE" || request.Info.Token == TEMPORARY_REQUEST_TOKEN)
+                    {
+                        executor = new ExecutorClient
+                        {
+                            LastAction = DateTime.Now,
+                            Logger = _logger
+                        };
+
+                        _clients.Add(token, executor);
+
+                        _logger.LogInformation($"[{route}]: Adding client {StringHelpers.NormalizeToken(token)}");
+                    }
+                    else
+                    {
+                        error = true;
+                    }
                 }
             }
 
@@ -115,7 +119,7 @@ namespace si.renvilio.next.api_dll.logic
 
                 if(request.Info.Token == TEMPORARY_REQUEST_TOKEN || (!result.Success && result.Message == "Restart"))
                 { 
-                    RemoveClient(token);
+                    lock (_clients) RemoveClient(token);
                 }
 
                 return result;
@@ -124,7 +128,7 @@ namespace si.renvilio.next.api_dll.logic
 
         public bool HasClient(string token)
         {
-            return _clients.ContainsKey(token);
+            lock (_clients) return _clients.ContainsKey(token);
         }
 
         private void TimerTick(object state)

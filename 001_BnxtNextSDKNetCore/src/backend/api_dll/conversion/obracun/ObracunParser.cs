@@ -54,6 +54,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun
           }
         )
         .Where(x => x.Item2 != "")
+        .GroupBy(x => x.Item2).Select(x => x.First()) // a section starts at the first line that names it
         .ToList();
       temp.Sort((x, y) => 
         {
@@ -71,6 +72,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun
           int _i = section_indices_by_name[section_defarray[i]];
           if(_i == named_section_indices.Count-1)
           { 
+            if(_i == 0) section_dict[HEADER] = lines.Take(named_section_indices[_i].Item2).ToList();
             section_dict[section_defarray[i]] = lines.Skip(named_section_indices[_i].Item2).Take(lines.Length - named_section_indices[_i].Item2).ToList();
           }
           else 

@@ -54,6 +54,13 @@ namespace api_dll.controllers
         {
             string path = Request.Path.Value;
 
+            if (!ModelState.IsValid)
+            {
+                string message = ModelStateExtensions.FindFirstModelStateError(this);
+                _logger.LogWarning($"[{path}]: {message}");
+                return BadRequest(message);
+            }
+
             // parse request
             var executorRequest = new ExecutorRequest
             {

@@ -68,14 +68,22 @@ namespace api_dll.controllers
             };
 
             var invitResponse = new InviteResponse();
+            ExecutorResponse executorResponse;
 
             try
             {
-                ExecutorResponse executorResponse = _executorController.Execute(executorRequest, path);
+                executorResponse = _executorController.Execute(executorRequest, path);
             }
             catch (RenvilioLoginException e)
             {
                 return BadRequest(e.Message);
+            }
+
+            // check status
+            if (!executorResponse.Success)
+            {
+                _logger.LogWarning($"[{path}]: {executorResponse.Message}");
+                return StatusCode(500, executorResponse.Message);
             }
 
             _logger.LogInformation($"[{path}]: Success (INVITE).");

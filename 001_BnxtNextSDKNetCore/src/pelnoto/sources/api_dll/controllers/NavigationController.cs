@@ -64,7 +64,7 @@ namespace api_dll.controllers
 
                 if (!string.IsNullOrEmpty(error))
                 {
-                    error += $" ({request.Method.Type} | {request.Method.Subtype}).";
+                    error += $" ({request?.Method?.Type} | {request?.Method?.Subtype}).";
                     _logger.LogWarning($"[{path}]: {error}");
                     return BadRequest(error);
                 }
@@ -128,7 +128,7 @@ namespace api_dll.controllers
                 string error = this.FindFirstModelStateError();
                 if (!string.IsNullOrEmpty(error))
                 {
-                    error += $" ({request.Method.Type} | {request.Method.Subtype}).";
+                    error += $" ({request?.Method?.Type} | {request?.Method?.Subtype}).";
                     _logger.LogWarning($"[{path}]: {error}");
                     return BadRequest(error);
                 }
