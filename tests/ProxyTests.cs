@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using si.renvilio.next.common.networking;
 using Xunit;
@@ -62,10 +66,35 @@ namespace tests
         }
 
         [Fact]
-        public void P3_A_login_with_an_invalid_model_answers_the_model_error()
+        public void P3_A_login_with_an_invalid_model_answers_the_model_error_and_one_without_device_a_token()
         {
             Assert.Equal((HttpStatusCode.BadRequest, "\"The User name field is required.\""),
                 Send("POST", Proxy + "/api/login", "{\"UserName\":\"\",\"Password\":\"x\",\"DeviceIdentifier\":\"t\"}"));
+            var (status, body) = Send("POST", Proxy + "/api/login", "{\"UserName\":\"ana\",\"Password\":\"geslo123\"}");
+            Assert.True(status == HttpStatusCode.OK, body);
+        }
+
+        [Fact]
+        public void P3_A3_An_invite_that_fails_in_the_executor_answers_its_message_and_the_login_no_token()
+        {
+            // api_dll whose settings name a jalsavia that does not answer
+            string folder = Directory.CreateDirectory(Path.Combine(Bin, "api_dll_without_jalsavia")).FullName;
+            foreach (string file in Directory.GetFiles(Path.Combine(Bin, "api_dll")))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+            }
+
+            string settings = Path.Combine(folder, "appsettings.json");
+            File.WriteAllText(settings, File.ReadAllText(settings).Replace("50502", "1"));
+            using (var apiDll = Start("dotnet", "api_dll.dll", "api_dll_without_jalsavia", ("Address__Port", "50516")))
+            using (var proxy = Start("dotnet", "proxy_local.dll", "proxy_local", ("Address__Port", "50517"), ("ApiDllAddress__Port", "50516")))
+            {
+                WaitFor("http://localhost:50516");
+                Assert.Equal((HttpStatusCode.InternalServerError, "Restart"),
+                    Send("POST", "http://localhost:50516/api/dll/invite", "", ("info", Info("ana", "tablet-7"))));
+                WaitFor("http://localhost:50517");
+                Assert.Equal((HttpStatusCode.BadRequest, "\"Restart\""), Send("POST", "http://localhost:50517/api/login", LOGIN));
+            }
         }
 
         [Fact]
@@ -98,7 +127,7 @@ namespace tests
         }
 
         [Fact]
-        public void P8_A_second_proxy_finds_the_broadcast_port_taken_and_picks_a_free_one()
+        public void P8_A_second_proxy_finds_the_broadcast_port_taken_or_not_bindable_and_picks_a_free_one()
         {
             using (var second = Start("dotnet", "proxy_local.dll", "proxy_local", ("Address__Port", "50513")))
             {
@@ -107,6 +136,32 @@ namespace tests
                 Assert.True(port.Success, second.Output);
                 Assert.InRange(int.Parse(port.Groups[1].Value), 19355, 19454);
                 Assert.NotEqual("19355", port.Groups[1].Value);
+            }
+
+            using (new UdpClient(19355)) // bound without address reuse
+            using (var third = Start("dotnet", "proxy_local.dll", "proxy_local", ("Address__Port", "50514")))
+            {
+                WaitFor("http://localhost:50514");
+                var port = Regex.Match(third.Output, @"BROADCAST PORT SET TO (\d+)");
+                Assert.True(port.Success, third.Output);
+                Assert.NotEqual("19355", port.Groups[1].Value);
+            }
+        }
+
+        [Fact]
+        public void P8_A_proxy_without_network_keeps_running()
+        {
+            // its own network namespace, whose only interface (loopback) is down
+            using (var isolated = Start("unshare", "-n dotnet proxy_local.dll", "proxy_local", ("Address__Port", "50515")))
+            {
+                for (int i = 0; i < 80 && !isolated.Output.Contains("BROADCAST PORT SET TO"); i++)
+                {
+                    Thread.Sleep(250);
+                }
+
+                Thread.Sleep(3000); // it broadcasts at once and sets jalsavia's mode a second later
+                Assert.False(isolated.Process.HasExited, isolated.Output);
+                Assert.Contains("BROADCAST PORT SET TO", isolated.Output);
             }
         }
     }

@@ -54,7 +54,7 @@ namespace si.renvilio.next.proxy_local
 
             //Configure serilog logger
             Log.Logger = new LoggerConfiguration()
-                .MinimumLevel.Override("Default", GetLogLevel(configuration["Logging:LogLevel:Default"]))
+                .MinimumLevel.Is(GetLogLevel(configuration["Logging:LogLevel:Default"]))
                 .MinimumLevel.Override("System", GetLogLevel(configuration["Logging:LogLevel:System"]))
                 .MinimumLevel.Override("Microsoft", GetLogLevel(configuration["Logging:LogLevel:Microsoft"]))
                 .Enrich.FromLogContext()

@@ -102,6 +102,7 @@ namespace si.renvilio.next.proxy_local
                 catch (Exception e)
                 {
                     Console.WriteLine("Error during receiving broadcast " + e.Message + e.StackTrace);
+                    CommonGlobals.LOCAL_BROADCAST_PORT = new Random().Next(19355,19455);
                 }
             }
 
@@ -122,7 +123,14 @@ namespace si.renvilio.next.proxy_local
             new Thread(() =>
             {
                 Thread.Sleep(1000);
-                SetPoolMode().GetAwaiter().GetResult();
+                try
+                {
+                    SetPoolMode().GetAwaiter().GetResult();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("Error during setting the Renvilio mode " + e.Message);
+                }
             }).Start();
         }
 

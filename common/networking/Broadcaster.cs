@@ -31,7 +31,15 @@ namespace si.renvilio.next.common.networking
                 {
                     while (true)
                     {
-                        client.Send(_message, _message.Length, _endPoint);
+                        try
+                        {
+                            client.Send(_message, _message.Length, _endPoint);
+                        }
+                        catch (SocketException)
+                        {
+                            // no network now: the next round tries again
+                        }
+
                         Thread.Sleep(_delay);
                     }
                 }

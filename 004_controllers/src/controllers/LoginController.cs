@@ -50,7 +50,7 @@ namespace si.renvilio.next.proxy_local.controllers
                 new Claim[]
                 {
                     new Claim("userName", model.UserName),
-                    new Claim("deviceIdentifier", model.DeviceIdentifier)
+                    new Claim("deviceIdentifier", model.DeviceIdentifier ?? string.Empty)
                 });
 
             try
@@ -118,6 +118,8 @@ namespace si.renvilio.next.proxy_local.controllers
                 {
                     throw new RenvilioLoginException(e.Message);
                 }
+
+                throw;
             }
 
             return null;
