@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using common.exceptions;
 using jalsavia.renvilio;
 using si.renvilio.next.common.exceptions;
@@ -47,9 +48,12 @@ namespace tests
         public void J3_J5_A_new_jalsavia_kills_the_Renvilios_of_an_earlier_run_and_refuses_instances_before_the_mode()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            using (var leftOver = Process.Start("sleep", "300"))
+            var renvilio = new ProcessStartInfo(Path.Combine(Bin, "Renvilio", "Renvilio"), "###############DLL######STARI###") { RedirectStandardOutput = true };
+            using (var leftOver = Process.Start(renvilio))
+            using (var other = Process.Start("sleep", "300"))
             {
-                File.WriteAllText(Path.Combine(folder, "open_renvilio_processes.txt"), " " + leftOver.Id);
+                // a Renvilio of the earlier run, and an id that another program has since
+                File.WriteAllText(Path.Combine(folder, "open_renvilio_processes.txt"), " " + leftOver.Id + " " + other.Id);
                 var start = new ProcessStartInfo("dotnet", Path.Combine(Bin, "jalsavia", "jalsavia.dll"))
                 {
                     WorkingDirectory = folder,
@@ -63,10 +67,21 @@ namespace tests
                     Assert.Equal(HttpStatusCode.InternalServerError, Send("GET", "http://localhost:50512/api/pool/get-instance", null,
                         ("executorIdentifier", "dev1ana"), ("info", Info("ana", "dev1"))).Status);
                     Assert.True(leftOver.WaitForExit(5000));
+                    Assert.False(other.WaitForExit(1000));
+                    other.Kill();
                     Assert.False(File.Exists(Path.Combine(folder, "open_renvilio_processes.txt")));
                     jalsavia.Kill(true);
                 }
             }
+        }
+
+        [Fact]
+        public void J3_J4_A_version_and_a_login_check_asked_of_one_instance_at_once_each_get_their_own_answer()
+        {
+            var version = Task.Run(() => RenvilioInstanceManager.rtcPoolInterface.Version("KRNEKI"));
+            Thread.Sleep(200);
+            var login = Task.Run(() => RenvilioInstanceManager.rtcPoolInterface.ChangeUser("KRNEKI", "ana", "napacno"));
+            Assert.Equal((DataFile("version.txt").Trim(), RenvilioException.LOGIN_WRONG_PASSWORD), (version.Result, login.Result));
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace jalsavia
             string logFile = Path.Combine(Build.ProjectPath, "serilog.txt");
 
             Log.Logger = new LoggerConfiguration()
-               .MinimumLevel.Override("Default", GetLogLevel(configuration["Logging:LogLevel:Default"]))
+               .MinimumLevel.Is(GetLogLevel(configuration["Logging:LogLevel:Default"]))
                .MinimumLevel.Override("System", GetLogLevel(configuration["Logging:LogLevel:System"]))
                .MinimumLevel.Override("Microsoft", GetLogLevel(configuration["Logging:LogLevel:Microsoft"]))
                .Enrich.FromLogContext()

@@ -69,16 +69,22 @@ namespace jalsavia
         {
             BiroRTCMessage rtcmsg = new BiroRTCMessage();
             rtcmsg.type = "DLL";
-            rtcmsg.command = $"REQ|{guid.ToString()}|{Guid.NewGuid().ToString().Substring(0, 10)}|";
+            string id = Guid.NewGuid().ToString().Substring(0, 10);
+            rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
             rtcmsg.arguments = $"VERZIJA";
-            waitingGuids.Add(guid);
+            lock (waitingGuids) waitingGuids.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
-            if (resultArrived.ContainsKey(guid.ToString()) && resultArrived[guid.ToString()] == true)
+            lock (waitingGuids)
             {
-                object res = results[guid.ToString()];
-                resultArrived[guid.ToString()] = false;
-                return (string)res;
+                waitingGuids.Remove(id); //a late reply to this request is not taken for the next one
+                if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
+                {
+                    object res = results[id];
+                    resultArrived.Remove(id);
+                    results.Remove(id);
+                    return (string)res;
+                }
             }
             return "TIMEOUT";
         }
@@ -87,16 +93,22 @@ namespace jalsavia
         {
             BiroRTCMessage rtcmsg = new BiroRTCMessage();
             rtcmsg.type = "DLL";
-            rtcmsg.command = $"REQ|{guid.ToString()}|{Guid.NewGuid().ToString().Substring(0, 10)}|";
+            string id = Guid.NewGuid().ToString().Substring(0, 10);
+            rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
             rtcmsg.arguments = $"INVITE";
-            waitingGuids.Add(guid);
+            lock (waitingGuids) waitingGuids.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
-            if (resultArrived.ContainsKey(guid.ToString()) && resultArrived[guid.ToString()] == true)
+            lock (waitingGuids)
             {
-                object res = results[guid.ToString()];
-                resultArrived[guid.ToString()] = false;
-                return (string)res;
+                waitingGuids.Remove(id); //a late reply to this request is not taken for the next one
+                if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
+                {
+                    object res = results[id];
+                    resultArrived.Remove(id);
+                    results.Remove(id);
+                    return (string)res;
+                }
             }
             return "TIMEOUT";
         }
@@ -105,16 +117,22 @@ namespace jalsavia
         {
             BiroRTCMessage rtcmsg = new BiroRTCMessage();
             rtcmsg.type = "DLL";
-            rtcmsg.command = $"REQ|{guid.ToString()}|{Guid.NewGuid().ToString().Substring(0, 10)}|";
+            string id = Guid.NewGuid().ToString().Substring(0, 10);
+            rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
             rtcmsg.arguments = $"ChangeUser|{username}|{password}|";
-            waitingGuids.Add(guid);
+            lock (waitingGuids) waitingGuids.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
-            if (resultArrived.ContainsKey(guid.ToString()) && resultArrived[guid.ToString()] == true)
+            lock (waitingGuids)
             {
-                object res = results[guid.ToString()];
-                resultArrived[guid.ToString()] = false;
-                return (string)res;
+                waitingGuids.Remove(id); //a late reply to this request is not taken for the next one
+                if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
+                {
+                    object res = results[id];
+                    resultArrived.Remove(id);
+                    results.Remove(id);
+                    return (string)res;
+                }
             }
             return "TIMEOUT";
         }
@@ -126,12 +144,15 @@ namespace jalsavia
             string[] cmdparts = message.command.Split('|');
             if (cmdparts[0] != "RES")
                 return;
-            if (!waitingGuids.Any(x => x == cmdparts[1]))
-                return;
-            string guid = waitingGuids.Find(x => x == cmdparts[1]);
-            waitingGuids.Remove(guid);
-            results[guid] = message.arguments;
-            resultArrived[guid] = true;
+            lock (waitingGuids)
+            {
+                if (!waitingGuids.Any(x => x == cmdparts[2]))
+                    return;
+                string id = waitingGuids.Find(x => x == cmdparts[2]);
+                waitingGuids.Remove(id);
+                results[id] = message.arguments;
+                resultArrived[id] = true;
+            }
         }
 
     }

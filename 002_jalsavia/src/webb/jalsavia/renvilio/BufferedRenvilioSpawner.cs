@@ -28,7 +28,7 @@ namespace jalsavia.renvilio
 
         public string GetInstance(string executorIdentifier, DllInfo dllInfo)
         {
-            if (assignedInstances == null) { 
+            lock (loginGuardLock) if (assignedInstances == null) { 
                 try
                 {
                     assignedInstances = new Dictionary<string, RenvilioInstance>();
@@ -43,6 +43,7 @@ namespace jalsavia.renvilio
                     }
                 } catch (Exception ex)
                 {
+                    assignedInstances = null; //the next request initializes again
                     _logger.LogError("During initialization..."+ex.Message+ "\n" + ex.StackTrace);
                     throw new Exception("Initialization error"); //cannot go on if RTCPoolInterface fails to initialize
                 }
@@ -59,7 +60,7 @@ namespace jalsavia.renvilio
                 throw ex;
             }
 
-            dllInfo = DisposeOldInstance(executorIdentifier, dllInfo);
+            lock (assignedInstances) dllInfo = DisposeOldInstance(executorIdentifier, dllInfo);
             LogSomeInformation(dllInfo);
             RenvilioInstance resultingInstance = null;
             try
@@ -80,7 +81,7 @@ namespace jalsavia.renvilio
 
 
             //Now when we have our free renvilio instance - we give the "link" to the user
-            assignedInstances[executorIdentifier] = resultingInstance;
+            lock (assignedInstances) assignedInstances[executorIdentifier] = resultingInstance;
             _logger.LogInformation("Finished assigning");
             _logger.LogInformation("SOMEHOW - NO IDEA WHY, THIS STRING WILL NEVER BE LOGGED. WTF?");
                 
@@ -128,7 +129,7 @@ namespace jalsavia.renvilio
                     assignedInstances[executorIdentifier].process.Dispose(); //We HAVE to close the old instance
                 }
                 catch (Exception ex) { }
-                assignedInstances[executorIdentifier] = null;
+                assignedInstances.Remove(executorIdentifier);
             }
             return dllInfo;
         }
@@ -153,15 +154,18 @@ namespace jalsavia.renvilio
         private RenvilioInstance TakeInstanceFromQueueOrStartNewIfEmpty(DllInfo info, string user, string pass, string executorIdentifer)
         {
             RenvilioInstance resultingInstance = null;
-            if (!freeInstances.ContainsKey(executorIdentifer))
+            lock (freeInstances)
             {
-                resultingInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info); //No instance assigned to this queue - we have no other choice but to prepare a new renvilio instance
-            }
-            else
-            {
-                resultingInstance = freeInstances[executorIdentifer]; //Now we take one renvilio from the queue...
-                freeInstances.Remove(executorIdentifer);
-                resultingInstance.dllInfo = info;
+                if (!freeInstances.ContainsKey(executorIdentifer))
+                {
+                    resultingInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info); //No instance assigned to this queue - we have no other choice but to prepare a new renvilio instance
+                }
+                else
+                {
+                    resultingInstance = freeInstances[executorIdentifer]; //Now we take one renvilio from the queue...
+                    freeInstances.Remove(executorIdentifer);
+                    resultingInstance.dllInfo = info;
+                }
             }
             RenvilioInstanceManager.AuthenticateInstance(resultingInstance, user, pass);
             return resultingInstance;

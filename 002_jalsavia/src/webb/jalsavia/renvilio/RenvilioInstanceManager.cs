@@ -50,7 +50,10 @@ namespace jalsavia.renvilio
         {
             string res = rtcPoolInterface.Invite(instance.rtcGuid.ToString());
             if (res != "INVITE")
+            {
+                instance.process?.Kill(); //it is neither used nor stored
                 throw new RenvilioLoginException(RenvilioException.GET_LOGIN_ERROR(RenvilioException.LOGIN_INVITE_FAILED));
+            }
         }
 
         public static void KillRemainingRenvilios()
@@ -65,9 +68,14 @@ namespace jalsavia.renvilio
                 {
                     try
                     {
-                        Process.GetProcessById(int.Parse(x)).Kill();
+                        Process process = Process.GetProcessById(int.Parse(x));
+                        if (process.ProcessName == "Renvilio") //the id may since belong to another program
+                            process.Kill();
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("Renvilio process {0} was not killed: {1}", x, ex.Message);
+                    }
                 });
 
                 File.Delete(RenvilioInstance.process_id_file);

@@ -9,6 +9,7 @@ namespace jalsavia.renvilio
     public class SimpleRenvilioSpawner:IRenvilioSpawner
     {
         private static Dictionary<string, RenvilioInstance> assignedInstances;
+        private static object assignedInstancesLock = new object();
 
         public SimpleRenvilioSpawner()
         {
@@ -16,12 +17,15 @@ namespace jalsavia.renvilio
 
         public string GetInstance(string executorIdentifier, DllInfo info)
         {
-            if (assignedInstances == null)
-                assignedInstances = new Dictionary<string, RenvilioInstance>();
-            DisposeOldInstance(executorIdentifier, info);
-            RenvilioInstance resultingInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info);
-            assignedInstances[executorIdentifier] = resultingInstance;
-            return resultingInstance.rtcGuid.ToString();
+            lock (assignedInstancesLock)
+            {
+                if (assignedInstances == null)
+                    assignedInstances = new Dictionary<string, RenvilioInstance>();
+                info = DisposeOldInstance(executorIdentifier, info);
+                RenvilioInstance resultingInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info);
+                assignedInstances[executorIdentifier] = resultingInstance;
+                return resultingInstance.rtcGuid.ToString();
+            }
         }
 
         public string GetVersion()
@@ -42,7 +46,7 @@ namespace jalsavia.renvilio
                     assignedInstances[executorIdentifier].process.Dispose(); //We HAVE to close the old instance
                 }
                 catch (Exception ex) { }
-                assignedInstances[executorIdentifier] = null;
+                assignedInstances.Remove(executorIdentifier);
             }
             return dllInfo;
         }
