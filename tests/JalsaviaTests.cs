@@ -76,12 +76,12 @@ namespace tests
         }
 
         [Fact]
-        public void J3_J4_A_version_and_a_login_check_asked_of_one_instance_at_once_each_get_their_own_answer()
+        public async Task J3_J4_A_version_and_a_login_check_asked_of_one_instance_at_once_each_get_their_own_answer()
         {
             var version = Task.Run(() => RenvilioInstanceManager.rtcPoolInterface.Version("KRNEKI"));
-            Thread.Sleep(200);
+            await Task.Delay(200);
             var login = Task.Run(() => RenvilioInstanceManager.rtcPoolInterface.ChangeUser("KRNEKI", "ana", "napacno"));
-            Assert.Equal((DataFile("version.txt").Trim(), RenvilioException.LOGIN_WRONG_PASSWORD), (version.Result, login.Result));
+            Assert.Equal((DataFile("version.txt").Trim(), RenvilioException.LOGIN_WRONG_PASSWORD), (await version, await login));
         }
 
         [Fact]
