@@ -44,7 +44,7 @@ namespace jalsavia
             {
                 res = SendInvite(guid);
                 if (res != "TIMEOUT" && res != "WAIT")
-                    return "INVITE";
+                    return res;
             }
             return "FAILURE";
         }

@@ -17,6 +17,7 @@ namespace jalsavia.renvilio
         public string rtcGuid;
         public DllInfo dllInfo;
         public static String process_id_file = "open_renvilio_processes.txt";
+        private static readonly object processIdFileLock = new object();
 
         private RenvilioInstance(DllInfo info)
         {
@@ -58,11 +59,14 @@ namespace jalsavia.renvilio
 
         private void SaveRenvilioPidToFILE()
         {
-            string open_proc_ids = "";
-            if (File.Exists(RenvilioInstance.process_id_file))
-                open_proc_ids = File.ReadAllText(RenvilioInstance.process_id_file);
-            open_proc_ids = open_proc_ids + " " + this.process.Id;
-            File.WriteAllText(RenvilioInstance.process_id_file, open_proc_ids);
+            lock (processIdFileLock)
+            {
+                string open_proc_ids = "";
+                if (File.Exists(RenvilioInstance.process_id_file))
+                    open_proc_ids = File.ReadAllText(RenvilioInstance.process_id_file);
+                open_proc_ids = open_proc_ids + " " + this.process.Id;
+                File.WriteAllText(RenvilioInstance.process_id_file, open_proc_ids);
+            }
         }
 
         private void StartRenvilioProcess(String args)

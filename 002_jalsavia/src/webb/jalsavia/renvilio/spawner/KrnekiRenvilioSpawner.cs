@@ -17,8 +17,9 @@ namespace jalsavia.renvilio.spawner
 
             if(currentInstance == null)
             {
-                currentInstance = RenvilioInstance.InstanceWithKRNEKI();
-                RenvilioInstanceManager.InviteRenvilioInstance(currentInstance);
+                RenvilioInstance instance = RenvilioInstance.InstanceWithKRNEKI();
+                RenvilioInstanceManager.InviteRenvilioInstance(instance);
+                currentInstance = instance; //only an invited instance is kept
             }
             
             return currentInstance.rtcGuid.ToString();
