@@ -18,7 +18,7 @@ namespace si.renvilio.next.log_aggregator
             return "[" + this.timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff") + "]\n" + this.content;
         }
 
-        public class TComparer : IComparer<LogEntry>
+        public class TimestampComparer : IComparer<LogEntry>
         {
             public int Compare(LogEntry x, LogEntry y)
             {

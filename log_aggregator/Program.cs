@@ -12,9 +12,9 @@ namespace si.renvilio.next.log_aggregator
     {
         static private bool delete = true;
         static private string filter = "";
-        static string welnerix_server_solution_path = Build.SolutionPath;
+        static string solution_path = Build.SolutionPath;
 
-        static string[] welnerix_server_projects =
+        static string[] server_projects =
             new string[] { "api_dll", "proxy_local", "jalsavia" };
 
         static void Main(string[] args)
@@ -48,13 +48,13 @@ namespace si.renvilio.next.log_aggregator
 
         static private void DeleteAllLogs()
         {
-            for (int i = 0; i < welnerix_server_projects.Length; i++)
+            for (int i = 0; i < server_projects.Length; i++)
             {
-                TryDelete(Path.Combine(welnerix_server_solution_path, welnerix_server_projects[i], "log.txt"));
-                TryDelete(Path.Combine(welnerix_server_solution_path, welnerix_server_projects[i], "log2.txt"));
-                TryDelete(Path.Combine(welnerix_server_solution_path, welnerix_server_projects[i], "serilog.txt"));
+                TryDelete(Path.Combine(solution_path, server_projects[i], "log.txt"));
+                TryDelete(Path.Combine(solution_path, server_projects[i], "log2.txt"));
+                TryDelete(Path.Combine(solution_path, server_projects[i], "serilog.txt"));
             }
-            TryDelete(Path.Combine(welnerix_server_solution_path, "aggregated_log.txt"));
+            TryDelete(Path.Combine(solution_path, "aggregated_log.txt"));
         }
 
         static List<LogEntry> AggregateLogs()
@@ -66,7 +66,7 @@ namespace si.renvilio.next.log_aggregator
             List<LogEntry> log_entries = GroupLogEntries(all_lines, is_start_of_log);
             Console.WriteLine(String.Format("Group individual lines into {0} log entries", log_entries.Count));
 
-            log_entries.Sort(new LogEntry.TComparer());
+            log_entries.Sort(new LogEntry.TimestampComparer());
             Console.WriteLine("Sorted log entries by timestamp");
             return log_entries;
             
@@ -78,9 +78,8 @@ namespace si.renvilio.next.log_aggregator
             List<LogEntry> log_entries = new List<LogEntry>();
             for (int i = 0; i < strings.Count; i++)
             {
-                DateTime timestamp = new DateTime();
                 string content = strings[i];
-                TryParseDatetimeOutOfLine(content, out timestamp);
+                TryParseDatetimeOutOfLine(content, out DateTime timestamp);
                 log_entries.Add(new LogEntry(timestamp, content));
             }
             return log_entries;
@@ -113,21 +112,20 @@ namespace si.renvilio.next.log_aggregator
         
         static bool[] FindLogEntryStartLines(List<String> all_lines)
         {
-            DateTime time = new DateTime();
-            return all_lines.Select(x => TryParseDatetimeOutOfLine(x, out time)).ToArray();
+            return all_lines.Select(x => TryParseDatetimeOutOfLine(x, out _)).ToArray();
         }
         
         static List<string> ParseLogsAndPrependProjectName()
         {
             List<string> all_lines = new List<string>();
-            for (int i = 0; i < welnerix_server_projects.Length; i++)
+            for (int i = 0; i < server_projects.Length; i++)
             {
                 Func<string, List<string>> read_and_catch = delegate (string logfile)
                 {
                     string[] log_file_contents = new String[0];
                     try
                     {
-                        log_file_contents = File.ReadAllLines(Path.Combine(welnerix_server_solution_path, welnerix_server_projects[i], logfile));
+                        log_file_contents = File.ReadAllLines(Path.Combine(solution_path, server_projects[i], logfile));
                     }
                     catch(Exception)
                     {
@@ -139,7 +137,7 @@ namespace si.renvilio.next.log_aggregator
                 lines.AddRange(read_and_catch("log2.txt"));
                 lines.AddRange(read_and_catch("serilog.txt"));
                 // Prepend project name
-                lines = lines.Select(x => "[" + welnerix_server_projects[i] + "] " + x).ToList();
+                lines = lines.Select(x => "[" + server_projects[i] + "] " + x).ToList();
                 all_lines.AddRange(lines);
             }
 
@@ -152,17 +150,14 @@ namespace si.renvilio.next.log_aggregator
             int start_index = line.IndexOf(']');
             for (int i = start_index; i < Math.Min(30, line.Length - format1.Length); i++)
             {
-                DateTime try_result1 = new DateTime();
-                
                 String proposed_string = line.Substring(i, format1.Length);
                 if (DateTime.TryParseExact(proposed_string, format1, CultureInfo.InvariantCulture,
-                    DateTimeStyles.None, out try_result1)){
+                    DateTimeStyles.None, out DateTime try_result1)){
                     // now, try with longer format
                     result = try_result1;
-                    DateTime try_result2 = new DateTime();
                     if (line.Length >= i + format1.Length + 4 &&
                         DateTime.TryParseExact(line.Substring(i, format1.Length + 4), format1 + ".fff", CultureInfo.InvariantCulture,
-                        DateTimeStyles.None, out try_result2))
+                        DateTimeStyles.None, out DateTime try_result2))
                     {
                         result = try_result2;
                     }
