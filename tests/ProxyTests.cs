@@ -113,7 +113,7 @@ namespace tests
         public void P5_P6_SqlServer_comes_from_the_registry_and_the_version_from_runner_local()
         {
             Assert.Equal(@"localhost\RENVILIO", Send("GET", Proxy + "/api/sqlserver").Body);
-            Assert.Equal(System.IO.File.ReadAllText(System.IO.Path.Combine(Repo, "003_Properties", "resources", "version.txt")),
+            Assert.Equal(System.IO.File.ReadAllText(System.IO.Path.Combine(Repo, "runner_local", "resources", "version.txt")),
                 Send("GET", Proxy + "/api/version").Body);
         }
 
