@@ -42,9 +42,9 @@ namespace si.renvilio.next.runner_local
                 Globals.version = File.ReadAllText("resources/version.txt");
             } catch (Exception e)
             {
-                Globals.version = e.Message + " " + e.StackTrace.ToString();
+                Globals.version = e.Message + " " + e.StackTrace;
             }
-            var rtcOff = Convert.ToString(BiroRegistry.Get("rtcoff"));
+            var rtcOff = BiroRegistry.Get("rtcoff");
             if (rtcOff != null && rtcOff == "-1")
             {
                 MessageBox.Show("Prišlo je do napake pri zagonu programa. Kontaktirajte podporo. (Vrednost RTCOff je -1)", "Renvilio Next Desktop", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -139,7 +139,7 @@ namespace si.renvilio.next.runner_local
             {
                 Globals._arguments.Add(project.Key, string.Empty);
             }
-            var opt = new Options()
+            var registryOptions = new Options()
             {
                 SqlServer = BiroRegistry.Get("SQLServer"),
                 FilePath = BiroRegistry.Get("Pot")
@@ -149,9 +149,9 @@ namespace si.renvilio.next.runner_local
             {
                 Globals._arguments["ProxyLocal"] += "/SqlServer=" + options.SqlServer;
             }
-            else if (!String.IsNullOrEmpty(opt.SqlServer))
+            else if (!String.IsNullOrEmpty(registryOptions.SqlServer))
             {
-                Globals._arguments["ProxyLocal"] += "/SqlServer=" + opt.SqlServer;
+                Globals._arguments["ProxyLocal"] += "/SqlServer=" + registryOptions.SqlServer;
             }
             else
             {
@@ -173,9 +173,9 @@ namespace si.renvilio.next.runner_local
             {
                 Globals._arguments["ProxyLocal"] += " /FilePath=" + options.FilePath;
             }
-            else if (!String.IsNullOrEmpty(opt.FilePath))
+            else if (!String.IsNullOrEmpty(registryOptions.FilePath))
             {
-                Globals._arguments["ProxyLocal"] += " /FilePath=" + opt.FilePath;
+                Globals._arguments["ProxyLocal"] += " /FilePath=" + registryOptions.FilePath;
             }
             else
             {
