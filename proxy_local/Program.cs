@@ -32,8 +32,8 @@ namespace si.renvilio.next.proxy_local
             {
                 System.IO.File.Copy(secretExamplesPath, secretsPath);
 
-                Logger.Log("Exception", $"File 'appsettings.Secrets.Example.json' copied to '{"appsettings.Secrets.json"}'. Verify" +
-                                                $" settings and rerun. Press any key to exit.", true, true);
+                Logger.Log("Exception", "File 'appsettings.Secrets.Example.json' copied to 'appsettings.Secrets.json'. Verify" +
+                                                " settings and rerun. Press any key to exit.", true, true);
                 System.Console.ReadLine();
                 Environment.Exit(-1);
             }

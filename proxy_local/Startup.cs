@@ -116,9 +116,9 @@ namespace si.renvilio.next.proxy_local
 
             broadcaster.Start();
 
-            var broadcaster2 = new Broadcaster($"{CommonGlobals.LOCAL_BROADCAST_PORT}", 50521, 1000, false,
+            var portBroadcaster = new Broadcaster($"{CommonGlobals.LOCAL_BROADCAST_PORT}", 50521, 1000, false,
                 new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 50521));
-            broadcaster2.Start();
+            portBroadcaster.Start();
 
             new Thread(() =>
             {
@@ -142,7 +142,7 @@ namespace si.renvilio.next.proxy_local
             {
                 { "mode",  "DLL" },
             };
-            var cliOutput = await Http.Request(url, routePath, "Get", parameters);
+            await Http.Request(url, routePath, "Get", parameters);
             
             return null;
         }

@@ -91,8 +91,8 @@ namespace si.renvilio.next.proxy_local.controllers
                 Password = model.Password,
                 DeviceIdentifier = model.DeviceIdentifier
             };
-            ((Info)info).SqlServer = _configuration["SqlServer"];
-            ((Info)info).SqlPassword = _configuration["SqlPassword"];
+            info.SqlServer = _configuration["SqlServer"];
+            info.SqlPassword = _configuration["SqlPassword"];
             info.PoslovnoLeto = _configuration["PoslovnoLeto"];
             info.Mode = _configuration["Mode"];
             info.Fiscalization = _configuration.GetValue<int>("Fiscalization");
@@ -109,8 +109,8 @@ namespace si.renvilio.next.proxy_local.controllers
             string routePath = "api/dll/invite";
             try
             {
-                var cliOutput = await Http.Request(url, routePath, "Post", valuesDict);
-                var output = Serializer.FromJsonAnonymous(cliOutput);
+                var json = await Http.Request(url, routePath, "Post", valuesDict);
+                Serializer.FromJsonAnonymous(json);
             }
             catch (MessageCodeException e)
             {

@@ -47,7 +47,7 @@ namespace si.renvilio.next.proxy_local.controllers
                  UserName = model.UserName,
                  Password = model.Password
              };
-             ((Info)info).SqlServer = _configuration["SqlServer"];
+             info.SqlServer = _configuration["SqlServer"];
              info.FilePath = _configuration["FilePath"];
              var requestHeaders = new Dictionary<string, string>
              {

@@ -39,7 +39,7 @@ namespace si.renvilio.next.proxy_local.controllers
 
             try
             {
-                //used in release mode when 'local_runner' and 'proxy_local' are in the separate direcories.
+                //used in release mode when 'runner_local' and 'proxy_local' are in the separate direcories.
                 return System.IO.File.ReadAllText("runner_local/bin/Release/resources/version.txt");
             }
             catch (Exception) { }
