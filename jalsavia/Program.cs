@@ -21,11 +21,11 @@ namespace jalsavia
 
         public static IWebHostBuilder CreateWebHostBuilder(string[] args)
         {
-            string ProjectPath = Build.ProjectPath;
+            string projectPath = Build.ProjectPath;
             #region Verify secrets
 
-            var secretsPath = Path.Combine(ProjectPath, "appsettings.Secrets.json");
-            var exampleSecretsPath = Path.Combine(ProjectPath, "appsettings.Secrets.Example.json");
+            var secretsPath = Path.Combine(projectPath, "appsettings.Secrets.json");
+            var exampleSecretsPath = Path.Combine(projectPath, "appsettings.Secrets.Example.json");
             if (!File.Exists(secretsPath))
             {
                 File.Copy(exampleSecretsPath, secretsPath);
@@ -36,13 +36,13 @@ namespace jalsavia
             #endregion
 
             #region Configuration setup
-            var ENVconfiguration = new ConfigurationBuilder()
+            var environmentConfiguration = new ConfigurationBuilder()
                 .AddEnvironmentVariables()
                 .Build();
-            var environment = ENVconfiguration["ASPNETCORE_ENVIRONMENT"];
+            var environment = environmentConfiguration["ASPNETCORE_ENVIRONMENT"];
 
             var configuration = new ConfigurationBuilder()
-                .SetBasePath(ProjectPath)
+                .SetBasePath(projectPath)
                 .AddJsonFile("appsettings.json", optional: false, reloadOnChange: true)
                 .AddJsonFile($"appsettings.{environment}.json", optional: true, reloadOnChange: true)
                 .AddJsonFile("appsettings.Secrets.json", optional: false, reloadOnChange: true)

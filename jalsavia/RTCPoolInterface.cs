@@ -11,7 +11,7 @@ namespace jalsavia
     public class RTCPoolInterface
     {
         private BiroRTC _rtc;
-        private List<string> waitingGuids = new List<string>();
+        private List<string> waitingIds = new List<string>();
         private Dictionary<string, string> results = new Dictionary<string, string>();
         private Dictionary<string, bool> resultArrived = new Dictionary<string, bool>();
 
@@ -72,12 +72,12 @@ namespace jalsavia
             string id = Guid.NewGuid().ToString().Substring(0, 10);
             rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
             rtcmsg.arguments = $"VERZIJA";
-            lock (waitingGuids) waitingGuids.Add(id);
+            lock (waitingIds) waitingIds.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
-            lock (waitingGuids)
+            lock (waitingIds)
             {
-                waitingGuids.Remove(id); //a late reply to this request is not taken for the next one
+                waitingIds.Remove(id); //a late reply to this request is not taken for the next one
                 if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
                 {
                     object res = results[id];
@@ -96,12 +96,12 @@ namespace jalsavia
             string id = Guid.NewGuid().ToString().Substring(0, 10);
             rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
             rtcmsg.arguments = $"INVITE";
-            lock (waitingGuids) waitingGuids.Add(id);
+            lock (waitingIds) waitingIds.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
-            lock (waitingGuids)
+            lock (waitingIds)
             {
-                waitingGuids.Remove(id); //a late reply to this request is not taken for the next one
+                waitingIds.Remove(id); //a late reply to this request is not taken for the next one
                 if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
                 {
                     object res = results[id];
@@ -120,12 +120,12 @@ namespace jalsavia
             string id = Guid.NewGuid().ToString().Substring(0, 10);
             rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
             rtcmsg.arguments = $"ChangeUser|{username}|{password}|";
-            lock (waitingGuids) waitingGuids.Add(id);
+            lock (waitingIds) waitingIds.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
-            lock (waitingGuids)
+            lock (waitingIds)
             {
-                waitingGuids.Remove(id); //a late reply to this request is not taken for the next one
+                waitingIds.Remove(id); //a late reply to this request is not taken for the next one
                 if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
                 {
                     object res = results[id];
@@ -144,12 +144,12 @@ namespace jalsavia
             string[] cmdparts = message.command.Split('|');
             if (cmdparts[0] != "RES")
                 return;
-            lock (waitingGuids)
+            lock (waitingIds)
             {
-                if (!waitingGuids.Any(x => x == cmdparts[2]))
+                if (!waitingIds.Any(x => x == cmdparts[2]))
                     return;
-                string id = waitingGuids.Find(x => x == cmdparts[2]);
-                waitingGuids.Remove(id);
+                string id = waitingIds.Find(x => x == cmdparts[2]);
+                waitingIds.Remove(id);
                 results[id] = message.arguments;
                 resultArrived[id] = true;
             }

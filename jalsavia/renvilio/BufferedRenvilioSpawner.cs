@@ -151,19 +151,19 @@ namespace jalsavia.renvilio
             }
         }
 
-        private RenvilioInstance TakeInstanceFromQueueOrStartNewIfEmpty(DllInfo info, string user, string pass, string executorIdentifer)
+        private RenvilioInstance TakeInstanceFromQueueOrStartNewIfEmpty(DllInfo info, string user, string pass, string executorIdentifier)
         {
             RenvilioInstance resultingInstance = null;
             lock (freeInstances)
             {
-                if (!freeInstances.ContainsKey(executorIdentifer))
+                if (!freeInstances.ContainsKey(executorIdentifier))
                 {
                     resultingInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info); //No instance assigned to this queue - we have no other choice but to prepare a new renvilio instance
                 }
                 else
                 {
-                    resultingInstance = freeInstances[executorIdentifer]; //Now we take one renvilio from the queue...
-                    freeInstances.Remove(executorIdentifer);
+                    resultingInstance = freeInstances[executorIdentifier]; //Now we take one renvilio from the queue...
+                    freeInstances.Remove(executorIdentifier);
                     resultingInstance.dllInfo = info;
                 }
             }
@@ -171,14 +171,14 @@ namespace jalsavia.renvilio
             return resultingInstance;
         }
 
-        private static void AsyncBufferNewFreeInstance(DllInfo info, string executorIdentifer)
+        private static void AsyncBufferNewFreeInstance(DllInfo info, string executorIdentifier)
         {
             Thread thread = new Thread(delegate ()
             {
                 lock (freeInstances)
                 {
                     RenvilioInstance newFreeInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info);
-                    freeInstances[executorIdentifer] = newFreeInstance;
+                    freeInstances[executorIdentifier] = newFreeInstance;
                 }
             });
             thread.Start();

@@ -28,7 +28,7 @@ namespace jalsavia.renvilio
             dllInfo = info;
 
             StartRenvilioProcess(CreateRenvilioArgs(dllInfo, rtcGuid.ToString()));
-            SaveRenvilioPidToFILE();
+            SaveRenvilioPidToFile();
         }
 
         private RenvilioInstance() {}
@@ -45,7 +45,7 @@ namespace jalsavia.renvilio
             
             String defaultArgs = DefaultRenvilioArgs(instance.rtcGuid.ToString());
             instance.StartRenvilioProcess(defaultArgs);
-            instance.SaveRenvilioPidToFILE();
+            instance.SaveRenvilioPidToFile();
 
             return instance;
         }
@@ -57,7 +57,7 @@ namespace jalsavia.renvilio
             return instance;
         }
 
-        private void SaveRenvilioPidToFILE()
+        private void SaveRenvilioPidToFile()
         {
             lock (processIdFileLock)
             {
