@@ -70,8 +70,8 @@ namespace jalsavia
             BiroRTCMessage rtcmsg = new BiroRTCMessage();
             rtcmsg.type = "DLL";
             string id = Guid.NewGuid().ToString().Substring(0, 10);
-            rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
-            rtcmsg.arguments = $"VERZIJA";
+            rtcmsg.command = $"REQ|{guid}|{id}|";
+            rtcmsg.arguments = "VERZIJA";
             lock (waitingIds) waitingIds.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
@@ -80,10 +80,10 @@ namespace jalsavia
                 waitingIds.Remove(id); //a late reply to this request is not taken for the next one
                 if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
                 {
-                    object res = results[id];
+                    string res = results[id];
                     resultArrived.Remove(id);
                     results.Remove(id);
-                    return (string)res;
+                    return res;
                 }
             }
             return "TIMEOUT";
@@ -94,8 +94,8 @@ namespace jalsavia
             BiroRTCMessage rtcmsg = new BiroRTCMessage();
             rtcmsg.type = "DLL";
             string id = Guid.NewGuid().ToString().Substring(0, 10);
-            rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
-            rtcmsg.arguments = $"INVITE";
+            rtcmsg.command = $"REQ|{guid}|{id}|";
+            rtcmsg.arguments = "INVITE";
             lock (waitingIds) waitingIds.Add(id);
             _rtc.Send(rtcmsg);
             Thread.Sleep(3000);
@@ -104,10 +104,10 @@ namespace jalsavia
                 waitingIds.Remove(id); //a late reply to this request is not taken for the next one
                 if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
                 {
-                    object res = results[id];
+                    string res = results[id];
                     resultArrived.Remove(id);
                     results.Remove(id);
-                    return (string)res;
+                    return res;
                 }
             }
             return "TIMEOUT";
@@ -118,7 +118,7 @@ namespace jalsavia
             BiroRTCMessage rtcmsg = new BiroRTCMessage();
             rtcmsg.type = "DLL";
             string id = Guid.NewGuid().ToString().Substring(0, 10);
-            rtcmsg.command = $"REQ|{guid.ToString()}|{id}|";
+            rtcmsg.command = $"REQ|{guid}|{id}|";
             rtcmsg.arguments = $"ChangeUser|{username}|{password}|";
             lock (waitingIds) waitingIds.Add(id);
             _rtc.Send(rtcmsg);
@@ -128,10 +128,10 @@ namespace jalsavia
                 waitingIds.Remove(id); //a late reply to this request is not taken for the next one
                 if (resultArrived.ContainsKey(id) && resultArrived[id] == true)
                 {
-                    object res = results[id];
+                    string res = results[id];
                     resultArrived.Remove(id);
                     results.Remove(id);
-                    return (string)res;
+                    return res;
                 }
             }
             return "TIMEOUT";

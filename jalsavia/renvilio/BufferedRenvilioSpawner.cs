@@ -85,7 +85,7 @@ namespace jalsavia.renvilio
             _logger.LogInformation("Finished assigning");
             _logger.LogInformation("SOMEHOW - NO IDEA WHY, THIS STRING WILL NEVER BE LOGGED. WTF?");
                 
-            return resultingInstance.rtcGuid.ToString();
+            return resultingInstance.rtcGuid;
         }
 
         public string GetVersion()
@@ -138,7 +138,7 @@ namespace jalsavia.renvilio
         {
             lock (loginGuard)
             {
-                string res = rtcPoolInterface.ChangeUser(loginGuard.rtcGuid.ToString(), dllInfo.UserName, dllInfo.Password);
+                string res = rtcPoolInterface.ChangeUser(loginGuard.rtcGuid, dllInfo.UserName, dllInfo.Password);
 
                 if (res != "OK")
                 {

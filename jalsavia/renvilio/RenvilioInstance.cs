@@ -27,7 +27,7 @@ namespace jalsavia.renvilio
             rtcGuid = Guid.NewGuid().ToString().Substring(0, 15);
             dllInfo = info;
 
-            StartRenvilioProcess(CreateRenvilioArgs(dllInfo, rtcGuid.ToString()));
+            StartRenvilioProcess(CreateRenvilioArgs(dllInfo, rtcGuid));
             SaveRenvilioPidToFile();
         }
 
@@ -43,7 +43,7 @@ namespace jalsavia.renvilio
             RenvilioInstance instance = new RenvilioInstance();
             instance.rtcGuid = Guid.NewGuid().ToString().Substring(0, 15);
             
-            String defaultArgs = DefaultRenvilioArgs(instance.rtcGuid.ToString());
+            String defaultArgs = DefaultRenvilioArgs(instance.rtcGuid);
             instance.StartRenvilioProcess(defaultArgs);
             instance.SaveRenvilioPidToFile();
 
@@ -71,8 +71,7 @@ namespace jalsavia.renvilio
 
         private void StartRenvilioProcess(String args)
         {
-            string path = null;
-            path = PoolController._config.GetValue("renvilio_path", (string)null);
+            string path = PoolController._config.GetValue("renvilio_path", (string)null);
 
             if (string.IsNullOrEmpty(path))
             {

@@ -29,7 +29,7 @@ namespace jalsavia.renvilio
 
         public static void AuthenticateInstance(RenvilioInstance resultingInstance, String user, String pass)
         {
-            string res = rtcPoolInterface.ChangeUser(resultingInstance.rtcGuid.ToString(), user, pass);
+            string res = rtcPoolInterface.ChangeUser(resultingInstance.rtcGuid, user, pass);
 
             if (res != "OK")
             {
@@ -43,12 +43,12 @@ namespace jalsavia.renvilio
 
         public static string InstanceVersion(RenvilioInstance instance)
         {
-            return rtcPoolInterface.Version(instance.rtcGuid.ToString());
+            return rtcPoolInterface.Version(instance.rtcGuid);
         }
 
         public static void InviteRenvilioInstance(RenvilioInstance instance)
         {
-            string res = rtcPoolInterface.Invite(instance.rtcGuid.ToString());
+            string res = rtcPoolInterface.Invite(instance.rtcGuid);
             if (res != "INVITE")
             {
                 instance.process?.Kill(); //it is neither used nor stored

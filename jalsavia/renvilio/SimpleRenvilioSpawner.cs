@@ -24,7 +24,7 @@ namespace jalsavia.renvilio
                 info = DisposeOldInstance(executorIdentifier, info);
                 RenvilioInstance resultingInstance = RenvilioInstanceManager.PrepareNewFreeInstance(info);
                 assignedInstances[executorIdentifier] = resultingInstance;
-                return resultingInstance.rtcGuid.ToString();
+                return resultingInstance.rtcGuid;
             }
         }
 

@@ -22,7 +22,7 @@ namespace jalsavia.renvilio.spawner
                 currentInstance = instance; //only an invited instance is kept
             }
             
-            return currentInstance.rtcGuid.ToString();
+            return currentInstance.rtcGuid;
         }
 
         public string GetVersion()
