@@ -22,7 +22,7 @@ namespace api_dll.controllers
     {
         private readonly ExecutorController _executorController;
         private readonly IConfiguration _configuration;
-        private readonly ILogger<ConnectionController> _logger;
+        private readonly ILogger<InviteController> _logger;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="InviteController"/> class.
@@ -31,7 +31,7 @@ namespace api_dll.controllers
         /// <param name="configuration">Configuration object.</param>
         /// <param name="logger">Logging handler object to output log messages.</param>
         public InviteController(ExecutorController executorController, IConfiguration configuration,
-            ILogger<ConnectionController> logger)
+            ILogger<InviteController> logger)
         {
             _executorController = executorController;
             _configuration = configuration;
@@ -67,7 +67,7 @@ namespace api_dll.controllers
                 }
             };
 
-            var invitResponse = new InviteResponse();
+            var inviteResponse = new InviteResponse();
             ExecutorResponse executorResponse;
 
             try
@@ -87,7 +87,7 @@ namespace api_dll.controllers
             }
 
             _logger.LogInformation($"[{path}]: Success (INVITE).");
-            return Ok(invitResponse);
+            return Ok(inviteResponse);
         }
     }
 }

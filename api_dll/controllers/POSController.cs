@@ -56,9 +56,9 @@ namespace si.renvilio.next.api_dll.controllers
             res = _executorController.Execute(executorRequest, "...");
             if (!res.Success)
             {
-                string msgg = res.Message;
+                string message = res.Message;
 
-                return StatusCode(500, msgg);
+                return StatusCode(500, message);
             }
             _logger.Log(LogLevel.Information, "Finish executor request");
 
@@ -148,12 +148,12 @@ namespace si.renvilio.next.api_dll.controllers
 
             // JUST FOR MEASURING TIME
             sw.Stop();
-            long asdf = sw.ElapsedMilliseconds;
-            string wh = request.Parameters.Type;
-            string when = executorRequest.Info.DeviceIdentifier;
-            string wher = CommonGlobals.LOCAL_BROADCAST_PORT.ToString();
-            int wherJSON = res.Result.ToString().Length;
-            _logger.LogInformation($"[TIME] {when} {wher} {wh} false {proxystart_time} {time.ToString("yyyy-MM-dd HH:mm:ss.fff")} {asdf} {wherJSON}");
+            long elapsedMilliseconds = sw.ElapsedMilliseconds;
+            string parametersType = request.Parameters.Type;
+            string deviceIdentifier = executorRequest.Info.DeviceIdentifier;
+            string broadcastPort = CommonGlobals.LOCAL_BROADCAST_PORT.ToString();
+            int resultLength = res.Result.ToString().Length;
+            _logger.LogInformation($"[TIME] {deviceIdentifier} {broadcastPort} {parametersType} false {proxystart_time} {time.ToString("yyyy-MM-dd HH:mm:ss.fff")} {elapsedMilliseconds} {resultLength}");
 
 
             // RETURN OK

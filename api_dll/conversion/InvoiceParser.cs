@@ -160,13 +160,13 @@ namespace si.renvilio.next.api_dll.conversion
                     {
                         try
                         {
-                            var test = text.Split(new string[] { ": " }, StringSplitOptions.None).Last().Trim();
-                            invoice.Details.InvoiceDate = ExtractDateTime(test, "dd.MM.yyyy HH:mm");
+                            var dateText = text.Split(new string[] { ": " }, StringSplitOptions.None).Last().Trim();
+                            invoice.Details.InvoiceDate = ExtractDateTime(dateText, "dd.MM.yyyy HH:mm");
                         }
                         catch (Exception)
                         {
-                            var test1 = text.Split(new string[] { ": " }, StringSplitOptions.None).Last().Trim();
-                            invoice.Details.InvoiceDate = ExtractDateTime(test1, "d.M.yyyy HH:mm");
+                            var dateText = text.Split(new string[] { ": " }, StringSplitOptions.None).Last().Trim();
+                            invoice.Details.InvoiceDate = ExtractDateTime(dateText, "d.M.yyyy HH:mm");
                         }
                     }
                     break;

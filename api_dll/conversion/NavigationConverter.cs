@@ -25,9 +25,9 @@ namespace si.renvilio.next.api_dll.conversion
         public static NavigationItemDescriptionElement ItemDescriptionFromBiroLang(string value)
         {
             var element = new NavigationItemDescriptionElement();
-            var splitedValue = value.Split("|");
+            var splitValue = value.Split("|");
 
-            switch (splitedValue[0])
+            switch (splitValue[0])
             {
                 case "Kumulativa":
                     element.Type = "Cumulative";
@@ -40,7 +40,7 @@ namespace si.renvilio.next.api_dll.conversion
                     break;
             }
 
-            element.Key = splitedValue[1];
+            element.Key = splitValue[1];
             return element;
         }
 

@@ -79,12 +79,12 @@ namespace si.renvilio.next.api_dll.conversion
             return new POSInvoice();
           }
 
-          ObracunFormatter of = new ObracunFormatter(32);
-          string[] formatted = of.CreateFormattedObracun(obracunLines).Split("\n");
+          ObracunFormatter formatter = new ObracunFormatter(32);
+          string[] formatted = formatter.CreateFormattedObracun(obracunLines).Split("\n");
           
-          POSInvoice poi = new POSInvoice();
-          poi.Data = formatted.Select(x => new POSInvoiceRow { Font = "Normal", Text = x}).ToList();			
-          return poi;
+          POSInvoice invoice = new POSInvoice();
+          invoice.Data = formatted.Select(x => new POSInvoiceRow { Font = "Normal", Text = x}).ToList();			
+          return invoice;
         }
 		
     public static POSInvoice InvoiceFromBiroLang(Dictionary<string, string> values)

@@ -42,7 +42,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun
 
       string[] section_defarray = section_defs.Select(x => x.Key).ToArray();
       var section_dict = section_defs.ToDictionary(x => x.Key, x => x.Value);
-      List<Tuple<int, string>> temp = lines
+      List<Tuple<int, string>> section_starts = lines
         .Select((line, i) => {
             string sectionName = section_defarray
               .Where((def, defi) => line.TrimStart(' ').TrimStart('\t').StartsWith(def))
@@ -56,12 +56,12 @@ namespace si.renvilio.next.api_dll.conversion.obracun
         .Where(x => x.Item2 != "")
         .GroupBy(x => x.Item2).Select(x => x.First()) // a section starts at the first line that names it
         .ToList();
-      temp.Sort((x, y) => 
+      section_starts.Sort((x, y) => 
         {
           return x.Item1.CompareTo(y.Item1);
         }
       );
-      List<Tuple<int, int, string>> named_section_indices = temp
+      List<Tuple<int, int, string>> named_section_indices = section_starts
         .Select((x, i) => new Tuple<int, int, string>(i, x.Item1, x.Item2))
         .ToList();
       var section_indices_by_name = named_section_indices.ToDictionary(x => x.Item3, x => x.Item1);
@@ -69,22 +69,22 @@ namespace si.renvilio.next.api_dll.conversion.obracun
       {
         if(section_indices_by_name.ContainsKey(section_defarray[i]))
         {
-          int _i = section_indices_by_name[section_defarray[i]];
-          if(_i == named_section_indices.Count-1)
+          int section_index = section_indices_by_name[section_defarray[i]];
+          if(section_index == named_section_indices.Count-1)
           { 
-            if(_i == 0) section_dict[HEADER] = lines.Take(named_section_indices[_i].Item2).ToList();
-            section_dict[section_defarray[i]] = lines.Skip(named_section_indices[_i].Item2).Take(lines.Length - named_section_indices[_i].Item2).ToList();
+            if(section_index == 0) section_dict[HEADER] = lines.Take(named_section_indices[section_index].Item2).ToList();
+            section_dict[section_defarray[i]] = lines.Skip(named_section_indices[section_index].Item2).Take(lines.Length - named_section_indices[section_index].Item2).ToList();
           }
           else 
           {
-            if(_i == 0)
+            if(section_index == 0)
             {
-              section_dict[HEADER] = lines.Take(named_section_indices[_i].Item2).ToList();
-              section_dict[section_defarray[i]] = lines.Skip(named_section_indices[_i].Item2).Take(named_section_indices[_i+1].Item2 - named_section_indices[_i].Item2).ToList();
+              section_dict[HEADER] = lines.Take(named_section_indices[section_index].Item2).ToList();
+              section_dict[section_defarray[i]] = lines.Skip(named_section_indices[section_index].Item2).Take(named_section_indices[section_index+1].Item2 - named_section_indices[section_index].Item2).ToList();
             }
             else
             {
-              section_dict[section_defarray[i]] = lines.Skip(named_section_indices[_i].Item2).Take(named_section_indices[_i+1].Item2 - named_section_indices[_i].Item2).ToList(); 
+              section_dict[section_defarray[i]] = lines.Skip(named_section_indices[section_index].Item2).Take(named_section_indices[section_index+1].Item2 - named_section_indices[section_index].Item2).ToList(); 
             }
           }
         }

@@ -70,7 +70,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
                 }).ToList();
 
             // post process ddv section
-            ddvSection = DdvCummulative(ddvSection.ToArray());
+            ddvSection = DdvCumulative(ddvSection.ToArray());
 
 
             // build racun string
@@ -91,7 +91,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
             return builder.ToString();
         }
 
-        private List<string> DdvCummulative(string[] curr_sect_lines) {
+        private List<string> DdvCumulative(string[] curr_sect_lines) {
             curr_sect_lines[0] = string.Join(" ", Tools.concatenatePercentSignToPreviousOrNextTerm(curr_sect_lines[0].Split(new char[] { '\t', ' ' })));
 
             var parts = curr_sect_lines.Take(curr_sect_lines.Length - 1).Select(x => { // last element contains no cummulative values and doesn't need adjusment

@@ -55,19 +55,19 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
 
         public static string[] concatenatePercentSignToPreviousOrNextTerm(string[] parts) {
             List<string> concat_parts = new List<string>();
-            string emeregency_hold = "";
+            string emergency_hold = "";
 
             for (int i = 0; i < parts.Length; i++) {
                 if (parts[i] == "%") {
                     if (concat_parts.Count > 0)
                         concat_parts[concat_parts.Count - 1] += "%";
                     else
-                        emeregency_hold = "%";
+                        emergency_hold = "%";
                     continue;
                 }
 
-                concat_parts.Add(emeregency_hold + parts[i]);
-                emeregency_hold = "";
+                concat_parts.Add(emergency_hold + parts[i]);
+                emergency_hold = "";
             }
 
             parts = concat_parts.ToArray();
