@@ -27,7 +27,6 @@ namespace bnxt_api_dll.controllers
         {
             try{
            
-            var path = Request.Path.Value;
             List<IActionResult> actionResults = new List<IActionResult>();
             for (int i = 0; i < request.Count; i++)
             {

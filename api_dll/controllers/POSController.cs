@@ -50,10 +50,8 @@ namespace si.renvilio.next.api_dll.controllers
             };
 
             _logger.Log(LogLevel.Information, "Start executor request");
-            DateTime z1 = DateTime.Now;
-            Console.WriteLine(z1.ToString("hh:mm:ss.fff") + "Start executor request");
-            ExecutorResponse res;
-            res = _executorController.Execute(executorRequest, "...");
+            Console.WriteLine(DateTime.Now.ToString("hh:mm:ss.fff") + "Start executor request");
+            ExecutorResponse res = _executorController.Execute(executorRequest, "...");
             if (!res.Success)
             {
                 string message = res.Message;

@@ -63,7 +63,7 @@ namespace si.renvilio.next.api_dll.conversion
         {
             foreach (var element in detailQuery.Elements())
             {
-                var data = element.Elements().Select(el => el).ToDictionary(x => x.Attribute("Name")?.Value, x => x.Attribute("Text")?.Value);
+                var data = element.Elements().ToDictionary(x => x.Attribute("Name")?.Value, x => x.Attribute("Text")?.Value);
 
                 invoice.Articles.Add(new Article
                 {
@@ -86,7 +86,7 @@ namespace si.renvilio.next.api_dll.conversion
 
             foreach (var element in itemQuery)
             {
-                var data = element.Elements().Select(el => el).ToDictionary(x => x.Attribute("Name")?.Value, x => x.Attribute("Text")?.Value);
+                var data = element.Elements().ToDictionary(x => x.Attribute("Name")?.Value, x => x.Attribute("Text")?.Value);
 
                 invoice.PaymentMethods.Add(new PaymentMethod
                 {
@@ -104,7 +104,7 @@ namespace si.renvilio.next.api_dll.conversion
 
             foreach (var element in itemQuery)
             {
-                var data = element.Elements().Select(el => el).ToDictionary(x => x.Attribute("Name")?.Value, x => ExtractDecimal(x.Attribute("Text")?.Value));
+                var data = element.Elements().ToDictionary(x => x.Attribute("Name")?.Value, x => ExtractDecimal(x.Attribute("Text")?.Value));
 
                 invoice.Taxes.Add(new Tax
                 {

@@ -12,9 +12,7 @@ namespace si.renvilio.next.api_dll.conversion
         public static NavigationElement HierarchyFromBiroLang(string value)
         {
             var convertedValue = TypeConverter.ReencodeString(value, "windows-1250", "utf-8");
-            NavigationElement parent;
-
-            parent = new NavigationElement();
+            NavigationElement parent = new NavigationElement();
             var document = XDocument.Parse(convertedValue);
 
             BuildNavigationHierarchy(parent, document.Root);

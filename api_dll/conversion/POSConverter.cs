@@ -62,18 +62,13 @@ namespace si.renvilio.next.api_dll.conversion
 
                 elements.Add(element);
             }
-            elements.Sort( (POSPair x, POSPair y) =>
-            {
-                int res = x.Id.CompareTo(y.Id);
-                return res;
-            });
+            elements.Sort((x, y) => x.Id.CompareTo(y.Id));
 
             return elements;
         }
 
         public static POSInvoice InvoiceFromObracun(string[] obracunLines) {
           obracunLines = obracunLines.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
-          string obracunText = string.Join("\n", obracunLines);
           
           if (obracunLines.Count() == 0) {
             return new POSInvoice();

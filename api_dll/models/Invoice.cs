@@ -37,8 +37,7 @@ namespace si.renvilio.next.api_dll.models
                 if (string.IsNullOrEmpty(qrCode))
                 {
                     // BigInteger conversion, ZOI is already reversed
-                    BigInteger i = new BigInteger();
-                    i = BigInteger.Parse(string.Format("0{0}", ZOI), System.Globalization.NumberStyles.HexNumber);
+                    BigInteger i = BigInteger.Parse(string.Format("0{0}", ZOI), System.Globalization.NumberStyles.HexNumber);
                     qrCode += i.ToString("D39");
 
                     // Merge letter K with tax number

@@ -13,8 +13,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
         }
 
         public string RearrangeToPrettyForm(List<string> resultArray) {
-            string racun = "";
-            racun = Tools.FitTwoTermsToNChars("Šifra", "Artikel", racunWidth) + Environment.NewLine;
+            string racun = Tools.FitTwoTermsToNChars("Šifra", "Artikel", racunWidth) + Environment.NewLine;
             racun += Tools.FitTwoTermsToNChars("Kol.", "Cena", racunWidth);
 
 
@@ -26,7 +25,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
                 .First().Item1;
 
             List<string> postavkeSection = resultArray.Skip(2)
-                .Take(postavkeEndIdx - 2).ToList(); ;
+                .Take(postavkeEndIdx - 2).ToList();
 
             // define ddv section
             List<string> ddvSection = resultArray.Skip(postavkeEndIdx)
@@ -58,7 +57,6 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
                         naziv_offset = 1;
                     }
                     string naziv = string.Join(" ", parts
-                        .Select(y => y).ToList()
                         .Where((z, idx) => {
                             return idx > 0 && idx < parts.Length - naziv_offset;
                         }));
@@ -95,7 +93,7 @@ namespace si.renvilio.next.api_dll.conversion.obracun {
             curr_sect_lines[0] = string.Join(" ", Tools.concatenatePercentSignToPreviousOrNextTerm(curr_sect_lines[0].Split(new char[] { '\t', ' ' })));
 
             var parts = curr_sect_lines.Take(curr_sect_lines.Length - 1).Select(x => { // last element contains no cummulative values and doesn't need adjusment
-                return x.Split(new char[] { ' ', '\t', '\r' }).ToArray().Where(y => !string.IsNullOrWhiteSpace(y) || !string.IsNullOrEmpty(y)).ToArray();
+                return x.Split(new char[] { ' ', '\t', '\r' }).Where(y => !string.IsNullOrWhiteSpace(y) || !string.IsNullOrEmpty(y)).ToArray();
             }).ToArray();
 
 
