@@ -32,7 +32,7 @@ namespace si.renvilio.next.api_dll.conversion
     }
 
     private static List<int> GenerateColumnWidths(string rawColumnWidths, int columnCount) {
-      string[] rawWidthStrings = rawColumnWidths.Substring(6, rawColumnWidths.Length - 7).Split(';');
+      string[] rawWidthStrings = rawColumnWidths.Substring(COLUMN_WIDTHS_INDICATOR.Length, rawColumnWidths.Length - COLUMN_WIDTHS_INDICATOR.Length - 1).Split(';');
       
       var rawWidths = rawWidthStrings.Select(width => double.Parse(width));      
       var twipsToPixelWidths = rawWidths.Select(val => System.Convert.ToInt32(1.9 * System.Math.Round(DimensionsConverter.TwipsToPixels(val))));      

@@ -251,19 +251,19 @@ namespace si.renvilio.next.api_dll.models
         }
 
         // Text alignments
-        private string AlignLeft(string value, int length = 32)
+        private string AlignLeft(string value, int length = ROW_LENGTH)
         {
             return value.PadRight(length);
         }
-        private string AlignRight(string value, int length = 32)
+        private string AlignRight(string value, int length = ROW_LENGTH)
         {
             return value.PadLeft(length);
         }
-        private string AlignCenter(string value, int length = 32)
+        private string AlignCenter(string value, int length = ROW_LENGTH)
         {
             return value.PadLeft(((length - value.Length) / 2) + value.Length).PadRight(length);
         }
-        private string Repeat(char character, int length = 32)
+        private string Repeat(char character, int length = ROW_LENGTH)
         {
             return new string(character, length);
         }
