@@ -39,21 +39,21 @@ namespace si.renvilio.next.api_dll.logic
         public ExecutorResponse Execute(ExecutorRequest request, string route = "...")
         {
             bool error = false;
-            var token = ExecutorIdentifier.FromDllInfo(request.Info);
+            var executorIdentifier = ExecutorIdentifier.FromDllInfo(request.Info);
 
             ExecutorClient executor = null;
 
             lock (_clients)
             {
-                if (request.Method.Type == "INVITE" && HasClient(token))
+                if (request.Method.Type == "INVITE" && HasClient(executorIdentifier))
                 {
-                    _clients[token].Dispose();
-                    _clients.Remove(token);
+                    _clients[executorIdentifier].Dispose();
+                    _clients.Remove(executorIdentifier);
                 }
 
-                if (HasClient(token))
+                if (HasClient(executorIdentifier))
                 {
-                    executor = _clients[token];
+                    executor = _clients[executorIdentifier];
                     executor.LastAction = DateTime.Now;
                 }
                 else
@@ -66,9 +66,9 @@ namespace si.renvilio.next.api_dll.logic
                             Logger = _logger
                         };
 
-                        _clients.Add(token, executor);
+                        _clients.Add(executorIdentifier, executor);
 
-                        _logger.LogInformation($"[{route}]: Adding client {StringHelpers.NormalizeToken(token)}");
+                        _logger.LogInformation($"[{route}]: Adding client {StringHelpers.NormalizeToken(executorIdentifier)}");
                     }
                     else
                     {
@@ -95,9 +95,9 @@ namespace si.renvilio.next.api_dll.logic
 
                 if (request.Method.Type == "COLLECTFAILED")
                 {
-                    if (_lastResponses.ContainsKey(token))
+                    if (_lastResponses.ContainsKey(executorIdentifier))
                     {
-                        return _lastResponses[token];
+                        return _lastResponses[executorIdentifier];
                     }
                     else
                     {
@@ -114,21 +114,21 @@ namespace si.renvilio.next.api_dll.logic
 
                 if (request.Method.Type == "POS" && request.Method.Subtype == "CreateInvoiceLocal")
                 {
-                    _lastResponses[token] = result;
+                    _lastResponses[executorIdentifier] = result;
                 }
 
                 if(request.Info.Token == TEMPORARY_REQUEST_TOKEN || (!result.Success && result.Message == "Restart"))
                 { 
-                    lock (_clients) RemoveClient(token);
+                    lock (_clients) RemoveClient(executorIdentifier);
                 }
 
                 return result;
             }
         }
 
-        public bool HasClient(string token)
+        public bool HasClient(string executorIdentifier)
         {
-            lock (_clients) return _clients.ContainsKey(token);
+            lock (_clients) return _clients.ContainsKey(executorIdentifier);
         }
 
         private void TimerTick(object state)
@@ -149,12 +149,12 @@ namespace si.renvilio.next.api_dll.logic
             }
         }
 
-        private void RemoveClient(string token)
+        private void RemoveClient(string executorIdentifier)
         {
-            _logger.LogInformation($"[...]: Removing client {StringHelpers.NormalizeToken(token)}");
-            _clients[token].Dispose();
-            _clients[token] = null;
-            _clients.Remove(token);
+            _logger.LogInformation($"[...]: Removing client {StringHelpers.NormalizeToken(executorIdentifier)}");
+            _clients[executorIdentifier].Dispose();
+            _clients[executorIdentifier] = null;
+            _clients.Remove(executorIdentifier);
         }
     }
 }
